@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace Magic.Visual
+{
+    [ExecuteInEditMode()]
+    public class ArtsettingZone : Zone<ArtsettingZone>
+    {
+        public GlobalFogData globalFogData;
+    }
+}

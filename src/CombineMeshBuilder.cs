@@ -1,0 +1,196 @@
+#if UNITY_EDITOR
+using System;
+using System.Collections.Generic;
+using Magic.Helpers;
+using UnityEngine;
+
+namespace Magic.Visual
+{
+    [DisallowMultipleComponent]
+    public class CombineMeshBuilder : MonoBehaviour
+    {
+        enum eHideMode
+        {
+            Build,
+            DestroyGO,
+            DestroyRenderer
+        }
+
+        private eHideMode hideMode;
+
+        public Vector3 scale = Vector3.one;
+
+        public float OrderingOffset = 0f;
+
+        [SerializeField]
+        [HideInInspector]
+        bool isDestroyed = false;
+
+        public void FinalizeCombine()
+        {
+            hideMode = eHideMode.Build;
+            CombineMesh();
+            DestroyImmediate(this);
+        }
+
+        void TestCombineMesh()
+        {
+            hideMode = eHideMode.DestroyGO;
+            CombineMesh();
+            hideMode = eHideMode.Build;
+        }
+
+        public void CombineMesh()
+        {
+            MagicGameObject.SetLocalTransformWithoutAffectingChildrens(transform, scale);
+            if (isDestroyed && !Application.isPlaying)
+            {
+                //Destroy itself
+                if (GetComponent<MeshRenderer>() != null)
+                {
+                    DestroyImmediate(GetComponent<MeshRenderer>());
+                    DestroyImmediate(GetComponent<MeshFilter>().sharedMesh);
+                    DestroyImmediate(GetComponent<MeshFilter>());
+                }
+                //Destroy all combined part
+                foreach (var tr in gameObject.GetComponentsInChildren<MeshRenderer>())
+                {
+                    if (tr.name.Length > 9)
+                    {
+                        if (tr.name.Substring(0, 9) == "Combined_")
+                        {
+                            DestroyImmediate(tr.GetComponent<MeshFilter>().sharedMesh);
+
+                            DestroyImmediate(tr.gameObject);
+                        }
+                    }
+                }
+
+                //Set visible all child components
+                var components = gameObject.GetComponentsInChildren<MeshRenderer>(true);
+                switch (hideMode)
+                {
+                    case eHideMode.Build:
+
+                        break;
+                    case eHideMode.DestroyGO:
+                        for (var i = 0; i < components.Length; i++)
+                        {
+                            components[i].gameObject.SetActive(true);
+                        }
+                        break;
+                    case eHideMode.DestroyRenderer:
+                        for (var i = 0; i < components.Length; i++)
+                        {
+                            components[i].enabled = true;
+                        }
+                        break;
+                    default:
+                        throw new ArgumentOutOfRangeException();
+                }
+            }
+
+            isDestroyed = !isDestroyed;
+        }
+
+        public void BuildCombine()
+        {
+            if (isDestroyed)
+                CombineMesh();
+        }
+    }
+
+    public class MeshCombineUtility
+    {
+        public struct MeshInstance
+        {
+            public Mesh mesh;
+            public int subMeshIndex;
+            public Matrix4x4 transform;
+        }
+
+        public static Mesh Combine(MeshInstance[] combines)
+        {
+            var vertexCount = 0;
+            var triangleCount = 0;
+
+            foreach (var combine in combines)
+                if (combine.mesh)
+                    vertexCount += combine.mesh.vertexCount;
+
+            foreach (var combine in combines)
+                if (combine.mesh)
+                    triangleCount += combine.mesh.GetTriangles(combine.subMeshIndex).Length;
+            var vertices = new Vector3[vertexCount];
+            var uvs = new Vector2[vertexCount];
+            var colors = new Color[vertexCount];
+            var triangles = new int[triangleCount];
+            var offset = 0;
+            foreach (var combine in combines)
+                if (combine.mesh)
+                    Copy(combine.mesh.vertexCount, combine.mesh.vertices, vertices, ref offset, combine.transform);
+            offset = 0;
+            foreach (var combine in combines)
+                if (combine.mesh)
+                    Copy(combine.mesh.vertexCount, combine.mesh.uv, uvs, ref offset);
+            offset = 0;
+            foreach (var combine in combines)
+                if (combine.mesh)
+                    Copy(combine.mesh.vertexCount, combine.mesh.colors, colors, ref offset);
+
+            var triangleOffset = 0;
+            var vertexOffset = 0;
+            foreach (var combine in combines)
+            {
+                if (combine.mesh)
+                {
+                    var currentTriangles = combine.mesh.GetTriangles(combine.subMeshIndex);
+                    for (var j = 0; j < currentTriangles.Length; j++)
+                        triangles[j + triangleOffset] = currentTriangles[j] + vertexOffset;
+                    triangleOffset += currentTriangles.Length;
+                    vertexOffset += combine.mesh.vertexCount;
+                }
+            }
+
+            var mesh = new Mesh
+            {
+                name = "Combined Mesh",
+                vertices = vertices,
+                     colors = colors,
+                uv = uvs,
+                triangles = triangles
+            };
+
+            return mesh;
+        }
+
+        private static void Copy(int vertexcount, IReadOnlyList<Vector3> src, IList<Vector3> dst, ref int offset, Matrix4x4 transform)
+        {
+            for (var i = 0; i < src.Count; i++)
+                dst[i + offset] = transform.MultiplyPoint(src[i]);
+            offset += vertexcount;
+        }
+
+        private static void CopyNormal(int vertexcount, IReadOnlyList<Vector3> src, IList<Vector3> dst, ref int offset, Matrix4x4 transform)
+        {
+            for (var i = 0; i < src.Count; i++)
+                dst[i + offset] = transform.MultiplyVector(src[i]).normalized;
+            offset += vertexcount;
+        }
+
+        private static void Copy(int vertexcount, IReadOnlyList<Vector2> src, IList<Vector2> dst, ref int offset)
+        {
+            for (var i = 0; i < src.Count; i++)
+                dst[i + offset] = src[i];
+            offset += vertexcount;
+        }
+
+        private static void Copy(int vertexcount, IReadOnlyList<Color> src, IList<Color> dst, ref int offset)
+        {
+            for (var i = 0; i < src.Count; i++)
+                dst[i + offset] = src[i];
+            offset += vertexcount;
+        }
+    }
+}
+#endif

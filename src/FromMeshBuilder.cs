@@ -1,0 +1,43 @@
+using System;
+using UnityEngine;
+
+namespace Magic.Visual {
+    [System.Serializable]
+    [ExecuteInEditMode]
+    public class FromMeshBuilder : MeshBuilder {
+        public Mesh source;
+
+        public override MeshbuilderMesh BuildMesh() {
+            if (source == null) return null;
+
+            Color[] myColors = null;
+
+            // White leaves the source colours unchanged, so no new array is allocated for it.
+            if (myColor != Color.white) {
+                myColors = new Color[source.vertices.Length];
+                // The source colours are used only when there is one per vertex; otherwise each
+                // vertex gets the plain tint.
+                if (source.colors != null && source.colors.Length == source.vertices.Length) {
+                    for (int i = 0; i < myColors.Length; i++) {
+                        myColors[i] = source.colors[i] * myColor;
+                    }
+                }
+                else {
+                    for (int i = 0; i < myColors.Length; i++) {
+                        myColors[i] = myColor;
+                    }
+                }
+            }
+
+            MeshbuilderMesh meshbuilderMesh = new MeshbuilderMesh {
+                vertices = source.vertices,
+                triangles = source.triangles,
+                uv = source.uv,
+                colors = myColors ?? source.colors,
+                normals = source.normals
+            };
+
+            return meshbuilderMesh;
+        }
+    }
+}
