@@ -1,4 +1,5 @@
 using Magic;
+using Magic.Visual;
 using UnityEngine;
 using UnityEngine.Rendering;
 

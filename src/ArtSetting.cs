@@ -1,4 +1,5 @@
 using Magic.Helpers;
+using Magic.Visual;
 using UnityEngine;
 
 [RequireComponent(typeof(FogSetting))]

@@ -63,10 +63,8 @@ namespace Magic.Visual
             get => myColor;
             set
             {
-                // The build runs before the new colour is stored, so it still uses the previous
-                // colour.
-                VisualBuilder.Build();
                 myColor = value;
+                VisualBuilder.Build();
             }
         }
 

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using Random = System.Random;
 using Magic.Helpers;
-using ME;
 
 namespace Magic.Visual
 {

@@ -1,6 +1,4 @@
 using UnityEngine;
-using ME;
-using MergeVertices = Magic.Helpers.MeshExtended.MergeVertices;
 
 namespace Magic.Visual
 {

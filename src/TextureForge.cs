@@ -1,4 +1,5 @@
 using UnityEngine;
+using Magic;
 
 /// <summary>
 /// Static helpers that render into caller-supplied render textures with shared materials; each call

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Magic.Helpers;
-using MergeVertices = Magic.Helpers.MeshExtended.MergeVertices;
 using UnityEngine.Assertions;
-using Utils = Magic.Patterns.Utils;
 
 namespace Magic.Visual
 {

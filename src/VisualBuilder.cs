@@ -83,9 +83,9 @@ namespace Magic.Visual
 		{
 			get
 			{
-				if (_myGameGO == null && transform.parent != null)
+				if (_myGameGO == null)
 				{
-					_myGameGO = transform.parent.gameObject;
+					_myGameGO = transform.parent != null ? transform.parent.gameObject : gameObject;
 				}
 
 				return _myGameGO;
@@ -110,14 +110,30 @@ namespace Magic.Visual
 
 		public void SubComponentsVisibility(bool isVisible)
 		{
+			HideFlags flags = isVisible ? HideFlags.None : HideFlags.HideInInspector;
+			foreach (MeshBuilder meshBuilder in GetComponents<MeshBuilder>())
+			{
+				meshBuilder.hideFlags = flags;
+			}
+			foreach (Modifier modifier in GetComponents<Modifier>())
+			{
+				modifier.hideFlags = flags;
+			}
 		}
 
 		public void Build(bool dirtyPrefab = false, bool forceBuild = false)
 		{
+			ReferenceComponents();
+			BuildToMemory();
+			if (customMesh != null)
+			{
+				ApplyMesh(dirtyPrefab);
+			}
 		}
 
 		public void BuildAfterPrefabEdition(bool forced)
 		{
+			Build(false, forced);
 		}
 
 		private void BuildToMemory()

@@ -13,7 +13,7 @@ namespace Magic.Visual
     /// fixed step with position noise on. With a Rigidbody2D the pose is moved through the body;
     /// otherwise the transform is set.
     /// </summary>
-    public class BrownianMotionPhysic : MonoBehaviour
+    public class BrownianMotion : MonoBehaviour
     {
         [Serializable]
         public class PositionMoveParams

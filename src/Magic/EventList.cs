@@ -1,0 +1,10 @@
+namespace Magic
+{
+    /// <summary>
+    /// Event ids for EventManager, passed as (int).
+    /// </summary>
+    public enum EventList
+    {
+        ALL_SCENE_LOADED
+    }
+}
