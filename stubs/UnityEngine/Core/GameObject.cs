@@ -114,7 +114,7 @@ namespace UnityEngine
 		}
 
 		internal static bool IsSerialized(FieldInfo field) =>
-			!field.IsInitOnly && !field.IsNotSerialized && !field.IsStatic &&
+			!field.IsInitOnly && !field.IsDefined(typeof(NonSerializedAttribute)) && !field.IsStatic &&
 			(field.IsPublic || field.IsDefined(typeof(SerializeField), true));
 
 		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
