@@ -290,6 +290,7 @@ namespace Magic.Visual {
       }
 
       directArtsettings.Remove(des);
+      ForceUpdateArtsetting();
     }
 
     public void FadeOutDirectArtSetting(ArtSetting artsetting) {
