@@ -87,6 +87,7 @@ namespace Tests
         public void J17_ArtSettingManager_BlendsSpheresUnderCameraFarToNear()
         {
             Rig();
+            def.exposure = 3;
             Sphere(0, 5, 0.5f, Color.red, 0.5f, 4, 2);
             Sphere(0, 1, 0.5f, Color.blue, 0.2f, 0, 6);
             Sphere(1000, 0, 1, Color.green, 0.1f, 9, 9);
@@ -96,6 +97,7 @@ namespace Tests
             Near(0.475f, ArtSettingManager.ArtsettingScene.globalBlur);
             Near(1.5f, shadow.shadowMat.GetFloat("_ShadowIntensity"));
             Near(3.5f, brown.move._positionAmplitude);
+            Near(3f, TextureForge.multiplyTextureMat.GetFloat("_Multiply")); // exposure not enabled on the spheres
             Assert.True(brown.move._enablePositionNoise);
             Assert.True(play.gameObject.activeSelf);
         }
