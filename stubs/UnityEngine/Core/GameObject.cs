@@ -166,10 +166,10 @@ namespace UnityEngine
 				return;
 			foreach (var child in transform.Children.ToArray())
 				child.gameObject.DestroyNow();
-			foreach (var c in components.ToArray().Reverse())
+			foreach (var c in components.Skip(1).Reverse().ToArray())
 				c.DestroyNow();
 			transform.SetParentInternal(null);
-			destroyed = true;
+			destroyed = transform.destroyed = true;
 			World.gameObjects.Remove(this);
 		}
 
@@ -222,6 +222,8 @@ namespace UnityEngine
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (t.Namespace != null && t.Namespace.StartsWith("UnityEngine") ? false : !IsSerialized(f))
+						continue;
+					if (typeof(Delegate).IsAssignableFrom(f.FieldType))
 						continue;
 					var value = f.GetValue(src);
 					if (value is Object o && map.TryGetValue(o, out var mapped))
