@@ -1,3 +1,4 @@
+using Magic.Helpers;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using UnityEngine;
@@ -108,6 +109,59 @@ namespace Magic.Visual
         #region populate
         void PopulateObjects()
         {
+            // The copies placed before are this object's children.
+            for (var i = transform.childCount - 1; i >= 0; i--)
+                MagicGameObject.Destroy(transform.GetChild(i).gameObject, false);
+
+            if (populateReference == null)
+                return;
+
+            var objects = populateReference.GetComponentsInChildren<PopulatedObject>();
+            foreach (var populatedObject in objects)
+            {
+                populatedObject.BroadcastChange -= OnPopulatedObjectChange;
+                populatedObject.BroadcastChange += OnPopulatedObjectChange;
+            }
+
+            if (objects.Length == 0)
+                return;
+
+            var points = polyLine2D.points;
+            for (var i = 0; i < (polyLine2D.closed ? points.Count : points.Count - 1); i++)
+            {
+                var next = (i + 1) % points.Count;
+                var segmentAngle = MagicGeometry.AngleFromVector2(points[next] - points[i], true);
+                var count = Mathf.RoundToInt(Vector2.Distance(points[i], points[next]) * PopulateDensity.pointsData[i]);
+                for (var j = 0; j < count; j++)
+                {
+                    var reference = objects[Random.Range(0, objects.Length)];
+                    var properties = reference.populateObjectProperties;
+                    if (Random.value >= properties.probability)
+                        continue;
+
+                    var t = (j + 0.5f) / count;
+                    var rotation = Quaternion.Euler(0f, 0f, properties.localAngleZ + (properties.straight ? 0f : segmentAngle * properties.blendFriezeOrientation)
+                                                            + Random.Range(-properties.angleRandomizer, properties.angleRandomizer));
+                    var scale = properties.localScale * Mathf.Lerp(PopulateSize.pointsData[i], PopulateSize.pointsData[next], t)
+                                * (1f + Random.Range(-properties.scaleRandomizer, properties.scaleRandomizer));
+                    if (properties.randomFlipX && Random.value < 0.5f)
+                        scale.x = -scale.x;
+                    if (properties.randomFlipY && Random.value < 0.5f)
+                        scale.y = -scale.y;
+
+                    var copy = Instantiate(reference.gameObject, transform);
+                    copy.GetComponent<PopulatedObject>().BroadcastChange = OnPopulatedObjectChange;
+                    copy.transform.position = polyLine2D.transform.TransformPoint((Vector3)Vector2.Lerp(points[i], points[next], t) + rotation * properties.localPos);
+                    copy.transform.rotation = polyLine2D.transform.rotation * rotation;
+                    copy.transform.localScale = scale;
+                }
+            }
+        }
+
+        void OnPopulatedObjectChange(PopulatedObject.Events change, PopulatedObject populatedObject)
+        {
+            if (change == PopulatedObject.Events.Update)
+                PopulateObjects();
         }
 
         #endregion

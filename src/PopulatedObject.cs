@@ -75,6 +75,7 @@ namespace Magic.Visual
 
         public void Apply()
         {
+            BroadcastChange?.Invoke(Events.Update, this);
         }
 
         public void OnDestroy()
