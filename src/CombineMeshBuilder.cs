@@ -89,6 +89,59 @@ namespace Magic.Visual
                         throw new ArgumentOutOfRangeException();
                 }
             }
+            else if (!isDestroyed)
+            {
+                //Combine the child meshes per shared material, in this object's space
+                var originals = gameObject.GetComponentsInChildren<MeshRenderer>();
+                var combines = new Dictionary<Material, List<MeshCombineUtility.MeshInstance>>();
+                foreach (var meshRenderer in originals)
+                {
+                    if (meshRenderer.transform == transform)
+                        continue;
+                    var mesh = meshRenderer.GetComponent<MeshFilter>().sharedMesh;
+                    var materials = meshRenderer.sharedMaterials;
+                    for (var i = 0; i < materials.Length && mesh && i < mesh.subMeshCount; i++)
+                    {
+                        if (!combines.ContainsKey(materials[i]))
+                            combines[materials[i]] = new List<MeshCombineUtility.MeshInstance>();
+                        combines[materials[i]].Add(new MeshCombineUtility.MeshInstance
+                        {
+                            mesh = mesh,
+                            subMeshIndex = i,
+                            transform = transform.worldToLocalMatrix * meshRenderer.transform.localToWorldMatrix
+                        });
+                    }
+                }
+
+                foreach (var combine in combines)
+                {
+                    var combined = new GameObject("Combined_" + combine.Key.name);
+                    combined.transform.SetParent(transform, false);
+                    combined.AddComponent<MeshFilter>().sharedMesh = MeshCombineUtility.Combine(combine.Value.ToArray());
+                    combined.AddComponent<MeshRenderer>().sharedMaterial = combine.Key;
+                }
+
+                //Hide the originals
+                foreach (var meshRenderer in originals)
+                {
+                    if (!meshRenderer || meshRenderer.transform == transform)
+                        continue;
+                    switch (hideMode)
+                    {
+                        case eHideMode.Build:
+                            MagicGameObject.Destroy(meshRenderer.gameObject, false);
+                            break;
+                        case eHideMode.DestroyGO:
+                            meshRenderer.gameObject.SetActive(false);
+                            break;
+                        case eHideMode.DestroyRenderer:
+                            meshRenderer.enabled = false;
+                            break;
+                        default:
+                            throw new ArgumentOutOfRangeException();
+                    }
+                }
+            }
 
             isDestroyed = !isDestroyed;
         }
