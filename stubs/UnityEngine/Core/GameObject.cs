@@ -223,6 +223,8 @@ namespace UnityEngine
 				{
 					if (t.Namespace != null && t.Namespace.StartsWith("UnityEngine") ? false : !IsSerialized(f))
 						continue;
+					if (typeof(Delegate).IsAssignableFrom(f.FieldType))
+						continue;
 					var value = f.GetValue(src);
 					if (value is Object o && map.TryGetValue(o, out var mapped))
 						value = mapped;
