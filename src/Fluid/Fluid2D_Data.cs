@@ -18,51 +18,51 @@ namespace Magic.Visual.Fluid
         }
 
         [Header("Quality")]
-        public eQuality quality = eQuality.high;
+        public eQuality quality;
         // n gives a 2^(n+1) x 2^n grid, e.g. 7 gives 256x128.
-        public int simulationRenderingResolution = 7;
+        public int simulationRenderingResolution;
         // Taken off the resolution at medium and low.
-        public int simulationSubstract = 1;
-        public int SolverIterations = 20;
+        public int simulationSubstract;
+        public int SolverIterations;
 
         [Header("Cameras")]
         // Layer index of the screen quads; keep it out of the masks below.
         public int screenMask;
         public LayerMask colliderMask;
-        public LayerMask texture_Blend_Mask = 1 << 13;
-        public LayerMask texture_Add_Mask = 1 << 27;
-        public LayerMask velocityMask = 1 << 26;
+        public LayerMask texture_Blend_Mask;
+        public LayerMask texture_Add_Mask;
+        public LayerMask velocityMask;
         public int rendererIDForAllCamera;
-        public Color clearBlendCameraColor = new Color(0f, 0f, 0f, 0f);
+        public Color clearBlendCameraColor;
 
         [Header("Placement")]
-        public float simulationMargin = 1.2f;
+        public float simulationMargin;
         public float groundCameraTweaking;
-        public float simulationDepth = 1f;
+        public float simulationDepth;
         public float nearColliderDepthOffset;
         public float farColliderDepthOffset;
         public float simulationZPos;
         public float simulationFrontZpos;
 
         [Header("Simulation")]
-        public float simulationSpeed = 1f;
+        public float simulationSpeed;
         public Texture velocityNoise;
         public float velocityNoiseIntensity;
-        public float scrollNoiseSpeed = 1f;
-        public float erasingPower = 1f;
+        public float scrollNoiseSpeed;
+        public float erasingPower;
         public Texture screenMaskTexture;
 
         [Header("Dye")]
-        public float textureBlendRGBIntensity = 1f;
-        public float textureAlphaIntensity = 1f;
-        public float textureAlphaIntensityFront = 1f;
-        public float textureAddRGBIntensity = 1f;
-        public float dtFrontMul = 1f;
-        public float frontRenderingAlpha = 1f;
-        public Color fadingBlendColor = new Color(0f, 0f, 0f, 0f);
-        public float fadingBlendSpeed = 1f;
-        public Color fadingAddColor = new Color(0f, 0f, 0f, 0f);
-        public float fadingAddSpeed = 1f;
+        public float textureBlendRGBIntensity;
+        public float textureAlphaIntensity;
+        public float textureAlphaIntensityFront;
+        public float textureAddRGBIntensity;
+        public float dtFrontMul;
+        public float frontRenderingAlpha;
+        public Color fadingBlendColor;
+        public float fadingBlendSpeed;
+        public Color fadingAddColor;
+        public float fadingAddSpeed;
 
         [Header("Shaders")]
         public Shader Rendering_Blend_Shader;
