@@ -255,7 +255,13 @@ namespace Magic.Visual
 
 		private void ApplyMesh(bool dirtyPrefab)
 		{
-			SetMeshFilter(BuildSharedMeshWith(customMesh, false));
+			Mesh mesh = BuildSharedMeshWith(customMesh, false);
+			Fluid.FluidVelocityModifier velocityModifier = GetComponent<Fluid.FluidVelocityModifier>();
+			if (velocityModifier)
+			{
+				velocityModifier.ApplyModification(ref mesh);
+			}
+			SetMeshFilter(mesh);
 		}
 
 		private Dictionary<Material, List<MeshbuilderMesh>> SetSharedMaterials()

@@ -137,6 +137,12 @@ namespace Magic.Visual.Fluid
 
                 lastRotationForce = dynamicRotationForce;
             }
+
+            if (HasModifications() && Filter && Filter.sharedMesh)
+            {
+                var mesh = Filter.sharedMesh;
+                ApplyModification(ref mesh);
+            }
         }
 
         public void ApplyModification(ref Mesh meshParam)
