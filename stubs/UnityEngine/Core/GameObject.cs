@@ -164,6 +164,9 @@ namespace UnityEngine
 		{
 			if (destroyed)
 				return;
+			// As in Unity, the whole hierarchy gets OnDisable (top down) before any of it is destroyed.
+			foreach (var c in GetComponentsInChildren<Component>(true))
+				c.Deactivate();
 			foreach (var child in transform.Children.ToArray())
 				child.gameObject.DestroyNow();
 			foreach (var c in components.ToArray().Reverse())
