@@ -109,9 +109,7 @@ namespace Magic.Visual
             };
             renderTexture.Create();
             cam.targetTexture = renderTexture;
-            // Publishes under the literal "Lighting2D", not globalTextureName, so changing that
-            // field has no effect here.
-            renderTexture.SetGlobalShaderProperty("Lighting2D");
+            renderTexture.SetGlobalShaderProperty(globalTextureName);
         }
 
 

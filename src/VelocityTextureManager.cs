@@ -83,14 +83,14 @@ namespace Magic.Visual
             SynchornizeSimulationWithCamera();
             // Step order matters: the advected history is added to this frame's velocity, then
             // multiplied by remanenceMultiply, so each swap leaves the newest result in START for
-            // the next frame and the global "Velocity" texture.
+            // the next frame and the global globalTextureName texture.
             renderTexture.AddTextures(renderTextureBuffer[START],
                 renderTextureBuffer[END]);
             SwapBuffer(renderTextureBuffer);
             renderTextureBuffer[START].MultiplyTexture(renderTextureBuffer[END],
                 remanenceMultiply);
             SwapBuffer(renderTextureBuffer);
-            renderTextureBuffer[START].SetGlobalShaderProperty("Velocity");
+            renderTextureBuffer[START].SetGlobalShaderProperty(globalTextureName);
         }
 
 
