@@ -7,10 +7,7 @@ namespace Magic.Visual
     {
         public string folderName;
         public string spriteName;
-        /// <summary>
-        /// Always null in this base class.
-        /// </summary>
-        public Sprite Sprite => null;
+        public Sprite Sprite => Resources.Load<Sprite>(folderName + "/" + spriteName);
         public bool flipX;
         public bool flipY;
 

@@ -166,7 +166,7 @@ namespace UnityEngine
 				return;
 			foreach (var child in transform.Children.ToArray())
 				child.gameObject.DestroyNow();
-			foreach (var c in components.ToArray().Reverse())
+			foreach (var c in components.Skip(1).Reverse().ToArray())
 				c.DestroyNow();
 			transform.SetParentInternal(null);
 			destroyed = true;
