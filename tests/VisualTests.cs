@@ -255,15 +255,91 @@ namespace Tests
         public void J13_TextureToColorVertexModifier_AddsTableColourByCell()
         {
             var go = new GameObject("Table");
-            go.AddComponent<FromMeshBuilder>().source = Points(new(0.5f, 0.5f, 0), new(1.5f, 1.2f, 0), new(2.5f, 0.5f, 0), new(-0.5f, 0.5f, 0));
+            go.AddComponent<FromMeshBuilder>().source = Points(new(0.5f, 0.5f, 0), new(1.5f, 0.2f, 0), new(0.2f, 1.7f, 0), new(2.5f, 0.5f, 0), new(-0.5f, 0.5f, 0));
             var t = go.AddComponent<TextureToColorVertexModifier>();
-            t.Texture = new Vector3[] { new(0.1f, 0, 0), new(0, 0.2f, 0), new(0, 0, 0.3f), new(0.4f, 0.4f, 0.4f) };
+            t.Texture = new Vector3[] { new(0.25f, 0, 0), new(0, 0.25f, 0), new(0, 0, 0.25f), new(1, 1, 1) };
             t.TextureSize = new Vector2Int(2, 2);
             var c = Built(go).colors;
-            Assert.Equal(new Color(0.6f, 0.5f, 0.5f, 1), c[0]);
-            Assert.Equal(new Color(0.9f, 0.9f, 0.9f, 1), c[1]);
-            Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1), c[2]);
+            Assert.Equal(new Color(0.75f, 0.5f, 0.5f, 1), c[0]);
+            Assert.Equal(new Color(0.5f, 0.75f, 0.5f, 1), c[1]);
+            Assert.Equal(new Color(0.5f, 0.5f, 0.75f, 1), c[2]);
+            // Outside the table: nothing added.
             Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1), c[3]);
+            Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 1), c[4]);
+        }
+
+        [Fact]
+        public void J1_VisualBuilder_TransformsBuildersAndOrdersThemByDepth()
+        {
+            var go = new GameObject("Depth");
+            var near = go.AddComponent<FromMeshBuilder>();
+            var far = go.AddComponent<FromMeshBuilder>();
+            foreach (var b in new[] { near, far })
+            {
+                b.source = Points(new(0, 0, 0), new(1, 0, 0), new(0, 1, 0));
+                b.source.triangles = new[] { 0, 2, 1 };
+            }
+            near.localTransform.position = new Vector3(10, 0, -1);
+            near.localTransform.rotation = Quaternion.Euler(0, 0, 90);
+            near.localTransform.scale = new Vector3(2, 2, 2);
+            near.localTransform.OnLocalTransformChange();
+            far.localTransform.position = new Vector3(0, 0, 1);
+            var mesh = Built(go);
+            var v = mesh.vertices;
+            Assert.Equal(new Vector3(0, 0, 1), v[0]);
+            Near(new Vector3(10, 0, -1), v[3]);
+            Near(new Vector3(10, 2, -1), v[4]);
+            Near(new Vector3(8, 0, -1), v[5]);
+            Assert.Equal(new[] { 0, 2, 1, 3, 5, 4 }, mesh.triangles);
+        }
+
+        [Fact]
+        public void J1_VisualBuilder_AppliesModifiersInPriorityOrder()
+        {
+            var go = new GameObject("Order");
+            Grid(go);
+            var plain = go.GetComponent<MeshFilter>().sharedMesh.vertices;
+            go.AddComponent<NoiseVerticesModifier>().XY = 5;
+            var a = go.AddComponent<AlphaModifier>();
+            a.type = GradientBaseModifier.eGradientType.Linear;
+            a.start = new Vector3(-50, 0, 0);
+            a.end = new Vector3(50, 0, 0);
+            var mesh = Built(go);
+            // The alpha mask (20) saw the grid before the noise (90) moved it.
+            Assert.NotEqual(plain, mesh.vertices);
+            for (int i = 0; i < plain.Length; i++)
+                Near((plain[i].x + 50) / 100, mesh.colors[i].a);
+        }
+
+        [Fact]
+        public void J1_VisualBuilder_SharesOneMaterialCopyPerShaderAndTexture()
+        {
+            var texture = new Texture2D(4, 4);
+            var first = new GameObject("First");
+            var material = Grid(first, texture).materialReference;
+            var second = new GameObject("Second");
+            Grid(second, texture).materialReference = new Material(material);
+            Built(second);
+            var copy = first.GetComponent<MeshRenderer>().sharedMaterial;
+            Assert.NotSame(material, copy);
+            Assert.Same(copy, second.GetComponent<MeshRenderer>().sharedMaterial);
+            Assert.Same(texture, copy.mainTexture);
+            Assert.Same(material.shader, copy.shader);
+            Assert.Null(material.mainTexture);
+
+            var third = new GameObject("Third");
+            var other = new Texture2D(4, 4);
+            Grid(third, other);
+            var from = third.AddComponent<FromMeshBuilder>();
+            from.source = Points(new(0, 0, 0), new(1, 0, 0), new(0, 1, 0));
+            from.source.triangles = new[] { 0, 2, 1 };
+            var mesh = Built(third);
+            var materials = third.GetComponent<MeshRenderer>().sharedMaterials;
+            Assert.Equal(2, mesh.subMeshCount);
+            Assert.Same(other, materials[0].mainTexture);
+            Assert.NotSame(copy, materials[0]);
+            Assert.Same(material, materials[1]);
+            Assert.Equal(new[] { 9, 11, 10 }, mesh.GetTriangles(1));
         }
     }
 }
