@@ -53,10 +53,10 @@ namespace Tests
             const string collider = "_ColliderCam-13:4096 ", velocity = " _VelocityCam-11:67108864";
             var expected = new Dictionary<Q, string>
             {
-                [Q.ultra] = collider + "_Texture_Blend_Cam-12:8192 _Texture_Add_Cam-12:134217728" + velocity,
                 [Q.medium] = collider + "_Texture_Blend_Cam-12:134225920" + velocity,
                 [Q.low] = "_Texture_Blend_Cam-12:134225920" + velocity,
                 [Q.high] = collider + "_Texture_Blend_Cam-12:134225920" + velocity,
+                [Q.ultra] = collider + "_Texture_Blend_Cam-12:8192 _Texture_Add_Cam-12:134217728" + velocity,
             };
             GameObject go = null;
             Fluid2D fluid = null;
@@ -81,10 +81,12 @@ namespace Tests
             }
 
             Host.Frame(0.02f);
-            var camsHigh = go.GetComponentsInChildren<Camera>();
-            Assert.Equal((11.5f, 15f), (camsHigh[0].nearClipPlane, camsHigh[0].farClipPlane));
-            Assert.All(camsHigh.Skip(1), c => Assert.Equal((12.5f, 15f), (c.nearClipPlane, c.farClipPlane)));
-            Assert.All(camsHigh, c => Assert.Equal(-2f, c.transform.localPosition.z, 4));
+            var camsUltra = go.GetComponentsInChildren<Camera>();
+            Assert.Equal((11.5f, 15f), (camsUltra[0].nearClipPlane, camsUltra[0].farClipPlane));
+            Assert.All(camsUltra.Skip(1), c => Assert.Equal((12.5f, 15f), (c.nearClipPlane, c.farClipPlane)));
+            Assert.All(camsUltra, c => Assert.Equal(-2f, c.transform.localPosition.z, 4));
+            // The add camera clears with the fluid's clear material, drawing the current add layer.
+            Assert.Contains(Field<RenderTexture[]>(fluid, "rendering_Add_Rt"), t => t == camsUltra[2].GetComponent<CustomClearFlag>().clearMat.GetTexture("_MainTex"));
             var advect = Field<Material>(fluid, "AdvectMat");
             Assert.Equal(0.04f, advect.GetFloat("_Dt"), 5);
             Near(new Vector4(1f / 256, 1f / 128, 0, 0), advect.GetVector("_Invresolution"));

@@ -552,6 +552,7 @@ public class Fluid2D:MonoBehaviour {
 
         if ( texture_Add_Camera ) {
             texture_Add_Camera.targetTexture = texture_Add_RT;
+            texture_Add_Camera.GetComponent<CustomClearFlag>().clearMat = ClearMat;
         }
 
         velocityCamera.targetTexture = velocityRT;
