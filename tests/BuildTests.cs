@@ -44,6 +44,13 @@ namespace Tests
 			Assert.Same(texture, materials[1].mainTexture);
 			// The modifier tints the merged mesh: every vertex of both builders is white * 2 * red.
 			Assert.All(mesh.colors, c => Assert.Equal(new Color(2, 0, 0, 1), c));
+
+			visual.BuildAfterPrefabEdition(true);
+			Assert.True(mesh == null && go.GetComponent<MeshFilter>().sharedMesh != null);
+			visual.SubComponentsVisibility(false);
+			Assert.All(new Component[] { frieze, grid, gradient }, c => Assert.Equal(HideFlags.HideInInspector, c.hideFlags));
+			visual.SubComponentsVisibility(true);
+			Assert.Equal(HideFlags.None, gradient.hideFlags);
 		}
 
 		[Fact]
