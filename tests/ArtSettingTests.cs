@@ -100,6 +100,16 @@ namespace Tests
             Near(3f, TextureForge.multiplyTextureMat.GetFloat("_Multiply")); // exposure not enabled on the spheres
             Assert.True(brown.move._enablePositionNoise);
             Assert.True(play.gameObject.activeSelf);
+
+            // Once each sphere's first update is consumed, only an inspector edit of a FogSetting
+            // (OnValidate) forces the manager to reapply.
+            Host.Frames(2);
+            ArtSettingManager.ArtsettingScene.globalBlur = 7;
+            Host.Frame();
+            Assert.Equal(7f, ArtSettingManager.ArtsettingScene.globalBlur);
+            def.GetComponent<FogSetting>().SendMessage("OnValidate");
+            Host.Frame();
+            Near(0.475f, ArtSettingManager.ArtsettingScene.globalBlur);
         }
 
         [Fact]
