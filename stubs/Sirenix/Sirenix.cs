@@ -10,7 +10,7 @@ namespace Sirenix.OdinInspector
 
 namespace Sirenix.Serialization
 {
-	public enum DataFormat { Binary, JSON, Nodes }
+	public enum DataFormat { Binary }
 
 	public interface IOverridesSerializationFormat
 	{

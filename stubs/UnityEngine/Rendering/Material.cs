@@ -7,7 +7,6 @@ namespace UnityEngine
     public class Material : Object
     {
         static readonly int MainTexId = Shader.PropertyToID("_MainTex");
-        static readonly int ColorId = Shader.PropertyToID("_Color");
 
         Dictionary<int, float> _floats = new Dictionary<int, float>();
         Dictionary<int, Vector4> _vectors = new Dictionary<int, Vector4>();
@@ -43,30 +42,19 @@ namespace UnityEngine
         public Shader shader { get; set; }
 
         public Texture mainTexture { get => GetTexture(MainTexId); set => SetTexture(MainTexId, value); }
-        public Color color { get => GetColor(ColorId); set => SetColor(ColorId, value); }
 
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
         public bool HasProperty(int nameID) => _floats.ContainsKey(nameID) || _vectors.ContainsKey(nameID) || _textures.ContainsKey(nameID);
 
-        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => _floats[nameID] = value;
         public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
         public float GetFloat(int nameID) => _floats.TryGetValue(nameID, out var v) ? v : 0f;
 
-        public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public int GetInt(int nameID) => (int)GetFloat(nameID);
-
-        public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) => _vectors[nameID] = value;
         public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
         public Vector4 GetVector(int nameID) => _vectors.TryGetValue(nameID, out var v) ? v : new Vector4(0f, 0f, 0f, 0f);
 
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => _vectors[nameID] = new Vector4(value.r, value.g, value.b, value.a);
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-        public Color GetColor(int nameID) { var v = GetVector(nameID); return new Color(v.x, v.y, v.z, v.w); }
 
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => _textures[nameID] = value;

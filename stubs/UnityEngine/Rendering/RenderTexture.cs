@@ -5,11 +5,11 @@ namespace UnityEngine
 {
     public enum RenderTextureFormat
     {
-        ARGB32 = 0, Depth = 1, ARGBHalf = 2, Shadowmap = 3, RGB565 = 4, ARGB4444 = 5, ARGB1555 = 6, Default = 7,
-        ARGB2101010 = 8, DefaultHDR = 9, ARGB64 = 10, ARGBFloat = 11, RGFloat = 12, RGHalf = 13, RFloat = 14, RHalf = 15, R8 = 16
+        ARGB32 = 0, ARGBHalf = 2, Default = 7,
+        DefaultHDR = 9, ARGBFloat = 11, RHalf = 15
     }
 
-    public enum RenderTextureReadWrite { Default = 0, Linear = 1, sRGB = 2 }
+    public enum RenderTextureReadWrite { Default = 0 }
 
     public struct RenderTextureDescriptor
     {

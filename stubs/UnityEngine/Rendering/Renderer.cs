@@ -35,16 +35,6 @@ namespace UnityEngine
         // Reading material gives this renderer its own copy of the shared one, made once, as Unity does.
         public Material material { get => Instance(0); set => sharedMaterial = value; }
 
-        public Material[] materials
-        {
-            get
-            {
-                for (var i = 0; i < _materials.Length; i++) Instance(i);
-                return sharedMaterials;
-            }
-            set => sharedMaterials = value;
-        }
-
         Material Instance(int index)
         {
             if (index >= _materials.Length) return null;
@@ -110,7 +100,6 @@ namespace UnityEngine
     public sealed class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
-        public Color color { get; set; } = new Color(1f, 1f, 1f, 1f);
         public bool flipX { get; set; }
         public bool flipY { get; set; }
 

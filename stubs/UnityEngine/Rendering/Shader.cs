@@ -36,21 +36,6 @@ namespace UnityEngine
         public static float GetGlobalFloat(string name) => GetGlobalFloat(PropertyToID(name));
         public static float GetGlobalFloat(int nameID) => s_Floats.TryGetValue(nameID, out var v) ? v : 0f;
 
-        public static void SetGlobalInt(string name, int value) => SetGlobalFloat(name, value);
-        public static void SetGlobalInt(int nameID, int value) => SetGlobalFloat(nameID, value);
-        public static int GetGlobalInt(string name) => (int)GetGlobalFloat(name);
-        public static int GetGlobalInt(int nameID) => (int)GetGlobalFloat(nameID);
-
-        public static void SetGlobalVector(string name, Vector4 value) => s_Vectors[PropertyToID(name)] = value;
-        public static void SetGlobalVector(int nameID, Vector4 value) => s_Vectors[nameID] = value;
-        public static Vector4 GetGlobalVector(string name) => GetGlobalVector(PropertyToID(name));
-        public static Vector4 GetGlobalVector(int nameID) => s_Vectors.TryGetValue(nameID, out var v) ? v : new Vector4(0f, 0f, 0f, 0f);
-
-        public static void SetGlobalColor(string name, Color value) => SetGlobalColor(PropertyToID(name), value);
-        public static void SetGlobalColor(int nameID, Color value) => s_Vectors[nameID] = new Vector4(value.r, value.g, value.b, value.a);
-        public static Color GetGlobalColor(string name) => GetGlobalColor(PropertyToID(name));
-        public static Color GetGlobalColor(int nameID) { var v = GetGlobalVector(nameID); return new Color(v.x, v.y, v.z, v.w); }
-
         public static void SetGlobalTexture(string name, Texture value) => s_Textures[PropertyToID(name)] = value;
         public static void SetGlobalTexture(int nameID, Texture value) => s_Textures[nameID] = value;
         public static Texture GetGlobalTexture(string name) => GetGlobalTexture(PropertyToID(name));

@@ -3,14 +3,14 @@ using System;
 
 namespace UnityEngine
 {
-    public enum FilterMode { Point = 0, Bilinear = 1, Trilinear = 2 }
+    public enum FilterMode { Bilinear = 1 }
 
     public enum TextureWrapMode { Repeat = 0, Clamp = 1, Mirror = 2, MirrorOnce = 3 }
 
     public enum TextureFormat
     {
-        Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12,
-        RGBA4444 = 13, BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, R8 = 63
+        RGB24 = 3, RGBA32 = 4, ARGB32 = 5,
+        BGRA32 = 14, RGBAHalf = 17, RGBAFloat = 20
     }
 
     // Width and height are settable here so that placeholder texture assets can carry their sizes.
@@ -61,12 +61,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetPixel(int x, int y, Color color)
-        {
-            var p = Pixels;
-            if (p.Length > 0) p[Index(x, y)] = Store(color);
-        }
-
         public Color GetPixel(int x, int y)
         {
             var p = Pixels;
@@ -80,8 +74,6 @@ namespace UnityEngine
             var p = Pixels;
             for (var i = 0; i < p.Length && i < colors.Length; i++) p[i] = Store(colors[i]);
         }
-
-        public Color[] GetPixels() => (Color[])Pixels.Clone();
 
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
 

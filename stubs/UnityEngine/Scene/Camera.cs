@@ -1,12 +1,11 @@
 // Part of the plain Unity stand-in: stands in for UnityEngine.Camera, CameraClearFlags and TransparencySortMode.
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Nothing = 4 }
 
-    public enum TransparencySortMode { Default = 0, Perspective = 1, Orthographic = 2, CustomAxis = 3 }
+    public enum TransparencySortMode { Default = 0, Orthographic = 2 }
 
     public class Camera : Behaviour
     {
@@ -21,7 +20,6 @@ namespace UnityEngine
         public float farClipPlane = 1000f;
         public RenderTexture targetTexture;
         public TransparencySortMode transparencySortMode = TransparencySortMode.Default;
-        public Vector3 transparencySortAxis = new Vector3(0f, 0f, 1f);
         public bool allowHDR = true;
         public bool allowMSAA = true;
         public bool useOcclusionCulling = true;
@@ -34,8 +32,6 @@ namespace UnityEngine
             get => aspectOverride ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f);
             set => aspectOverride = value;
         }
-
-        public void ResetAspect() => aspectOverride = null;
 
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
@@ -51,20 +47,6 @@ namespace UnityEngine
                 return null;
             }
         }
-
-        public static Camera[] allCameras
-        {
-            get
-            {
-                var list = new List<Camera>();
-                foreach (var cam in FindObjectsOfType<Camera>())
-                    if (cam != null && cam.isActiveAndEnabled)
-                        list.Add(cam);
-                return list.ToArray();
-            }
-        }
-
-        public static int allCamerasCount => allCameras.Length;
 
         // Screen pixels (x, y) and a distance z along the camera's forward axis to a world point.
         public Vector3 ScreenToWorldPoint(Vector3 position)

@@ -21,15 +21,11 @@ namespace UnityEngine
         public Vector2 point { get; set; }
         public Vector2 normal { get; set; }
         public float distance { get; set; }
-        public Collider2D collider => m_Collider;
         public Transform transform => m_Collider != null ? m_Collider.transform : null;
-
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public static class Physics2D
     {
-        public const int AllLayers = -1;
         public const int DefaultRaycastLayers = ~(1 << 2);
 
         // A zero direction is a point query (every circle containing origin, distance 0); otherwise a
@@ -88,18 +84,12 @@ namespace UnityEngine
         public float radius = 0.5f;
     }
 
-    public class PolygonCollider2D : Collider2D
-    {
-        public Vector2[] points = new Vector2[0];
-    }
+    public class PolygonCollider2D : Collider2D { }
 
     // Moves apply at once: the body's pose is its transform's x, y and z rotation.
     public class Rigidbody2D : Component
     {
         public Vector2 velocity;
-        public float angularVelocity;
-        public float mass = 1f;
-        public float gravityScale = 1f;
         float m_Rotation;
 
         public Vector2 position

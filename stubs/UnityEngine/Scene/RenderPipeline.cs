@@ -40,9 +40,6 @@ namespace UnityEngine.Rendering
 
     public class Volume : MonoBehaviour
     {
-        public bool isGlobal = true;
-        public float priority;
-        public float weight = 1f;
         public VolumeProfile sharedProfile;
         VolumeProfile instanceProfile;
 
@@ -70,20 +67,9 @@ namespace UnityEngine.Rendering
             components.Add(component);
             return component;
         }
-
-        public bool TryGet<T>(out T component) where T : VolumeComponent
-        {
-            foreach (var c in components)
-                if (c is T match) { component = match; return true; }
-            component = null;
-            return false;
-        }
     }
 
-    public class VolumeComponent : ScriptableObject
-    {
-        public bool active = true;
-    }
+    public class VolumeComponent : ScriptableObject { }
 
     [Serializable]
     public class VolumeParameter<T>
@@ -101,12 +87,6 @@ namespace UnityEngine.Rendering
 
         public virtual T value { get => m_Value; set => m_Value = value; }
         public bool overrideState { get => m_OverrideState; set => m_OverrideState = value; }
-
-        public void Override(T x)
-        {
-            m_OverrideState = true;
-            m_Value = x;
-        }
     }
 
     [Serializable]

@@ -6,9 +6,6 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public abstract class Graphic : MonoBehaviour
     {
-        [SerializeField] Color m_Color = Color.white;
-
-        public virtual Color color { get => m_Color; set => m_Color = value; }
         public RectTransform rectTransform => transform as RectTransform ?? GetComponent<RectTransform>();
     }
 
