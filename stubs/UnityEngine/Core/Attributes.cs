@@ -10,8 +10,6 @@ namespace UnityEngine
 	{
 		public Type m_Type0, m_Type1, m_Type2;
 		public RequireComponent(Type requiredComponent) => m_Type0 = requiredComponent;
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) => m_Type1 = requiredComponent2;
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) => m_Type2 = requiredComponent3;
 	}
 
 	[AttributeUsage(AttributeTargets.Class, Inherited = true)] public sealed class DisallowMultipleComponent : Attribute { }
@@ -44,13 +42,11 @@ namespace UnityEngine
 	{
 		public readonly float height;
 		public SpaceAttribute() => height = 8;
-		public SpaceAttribute(float height) => this.height = height;
 	}
 
 	public sealed class ColorUsageAttribute : PropertyAttribute
 	{
 		public readonly bool showAlpha, hdr;
-		public ColorUsageAttribute(bool showAlpha) => this.showAlpha = showAlpha;
 		public ColorUsageAttribute(bool showAlpha, bool hdr) { this.showAlpha = showAlpha; this.hdr = hdr; }
 	}
 
@@ -64,7 +60,6 @@ namespace UnityEngine
 	public sealed class CreateAssetMenuAttribute : Attribute
 	{
 		public string menuName { get; set; }
-		public string fileName { get; set; }
 		public int order { get; set; }
 	}
 
@@ -79,9 +74,5 @@ namespace UnityEngine
 namespace UnityEngine.Serialization
 {
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-	public sealed class FormerlySerializedAsAttribute : Attribute
-	{
-		public string oldName { get; }
-		public FormerlySerializedAsAttribute(string oldName) => this.oldName = oldName;
-	}
+	public sealed class FormerlySerializedAsAttribute : Attribute { }
 }

@@ -16,19 +16,12 @@ namespace UnityEngine
 		public GameObject gameObject => owner;
 		public Transform transform => owner.transform;
 		public override string name { get => owner.name; set => owner.name = value; }
-		public string tag { get => owner.tag; set => owner.tag = value; }
 		public bool CompareTag(string tag) => owner.CompareTag(tag);
 
 		public T GetComponent<T>() => owner.GetComponent<T>();
-		public Component GetComponent(Type type) => owner.GetComponent(type);
-		public bool TryGetComponent<T>(out T component) => owner.TryGetComponent(out component);
 		public T[] GetComponents<T>() => owner.GetComponents<T>();
-		public Component[] GetComponents(Type type) => owner.GetComponents(type);
-		public T GetComponentInChildren<T>(bool includeInactive = false) => owner.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
-		public T GetComponentInParent<T>() => owner.GetComponentInParent<T>();
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => owner.SendMessage(methodName, value, options);
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => owner.BroadcastMessage(methodName, value, options);
 
 		/// <summary>Messages go to MonoBehaviours; in edit mode only to [ExecuteInEditMode] ones.</summary>
 		internal bool Receives => this is MonoBehaviour && (Application.isPlaying || Messages.RunsInEditMode(GetType()));
@@ -98,8 +91,6 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		public bool useGUILayout { get; set; } = true;
-
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			var coroutine = new Coroutine { owner = this, routine = routine };
@@ -115,12 +106,6 @@ namespace UnityEngine
 			routine.done = true;
 			World.coroutines.Remove(routine);
 		}
-
-		public void StopCoroutine(IEnumerator routine) => World.coroutines.RemoveAll(c => c.routine == routine);
-
-		public void StopAllCoroutines() => World.coroutines.RemoveAll(c => c.owner == this);
-
-		public static void print(object message) => Debug.Log(message);
 	}
 
 	public class YieldInstruction { }

@@ -11,7 +11,6 @@ namespace UnityEngine
 		public static float unscaledDeltaTime { get; private set; }
 		public static float unscaledTime { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
-		public static float timeSinceLevelLoad => time;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float timeScale { get; set; } = 1;
 		public static int frameCount { get; private set; }
@@ -38,7 +37,6 @@ namespace UnityEngine
 	public static class Application
 	{
 		public static bool isPlaying { get; internal set; }
-		public static bool isEditor => true;
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 		public static event LogCallback logMessageReceived;
 
@@ -63,18 +61,13 @@ namespace UnityEngine
 		}
 	}
 
-	public enum LogType { Error, Assert, Warning, Log, Exception }
+	public enum LogType { Error, Warning = 2, Log, Exception }
 
 	public static class Debug
 	{
 		public static void Log(object message) => Application.Log(message?.ToString() ?? "Null", "", LogType.Log);
-		public static void Log(object message, Object context) => Log(message);
 		public static void LogWarning(object message) => Application.Log(message?.ToString() ?? "Null", "", LogType.Warning);
-		public static void LogWarning(object message, Object context) => LogWarning(message);
 		public static void LogError(object message) => Application.Log(message?.ToString() ?? "Null", "", LogType.Error);
-		public static void LogError(object message, Object context) => LogError(message);
 		public static void LogException(Exception exception) => Application.Log(exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception);
-		public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0) { }
 	}
 }

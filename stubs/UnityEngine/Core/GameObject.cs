@@ -9,7 +9,7 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+	public enum SendMessageOptions { RequireReceiver }
 
 	public sealed class GameObject : Object
 	{
@@ -29,7 +29,6 @@ namespace UnityEngine
 		}
 
 		public Transform transform => (Transform)components[0];
-		public GameObject gameObject => this;
 		public int layer { get; set; }
 		public bool isStatic { get; set; }
 		public string tag { get => objectTag; set => objectTag = value; }
@@ -119,21 +118,9 @@ namespace UnityEngine
 
 		public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
 		public Component GetComponent(Type type) => components.FirstOrDefault(c => !c.destroyed && type.IsInstanceOfType(c));
-		public bool TryGetComponent<T>(out T component) => (component = GetComponent<T>()) != null;
 		public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
-		public Component[] GetComponents(Type type) => components.Where(c => !c.destroyed && type.IsInstanceOfType(c)).ToArray();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
-		public T GetComponentInParent<T>()
-		{
-			for (var t = transform; t != null; t = t.parent)
-			{
-				var found = t.gameObject.GetComponent<T>();
-				if (found != null)
-					return found;
-			}
-			return default;
-		}
 
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
@@ -145,20 +132,8 @@ namespace UnityEngine
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
-		public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (var t in transform.GetComponentsInChildren<Transform>(false))
-				t.gameObject.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-		}
-
 		public static GameObject[] FindGameObjectsWithTag(string tag) =>
 			World.gameObjects.Where(g => g.activeInHierarchy && g.objectTag == tag).ToArray();
-
-		public static GameObject FindWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-
-		public static GameObject Find(string name) => World.gameObjects.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
 
 		internal override void DestroyNow()
 		{

@@ -11,8 +11,8 @@ namespace UnityEngine
 	[Flags]
 	public enum HideFlags
 	{
-		None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8,
-		DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61
+		None = 0, HideInHierarchy = 1, HideInInspector = 2, NotEditable = 8,
+		DontSave = 52, HideAndDontSave = 61
 	}
 
 	public class Object
@@ -58,8 +58,6 @@ namespace UnityEngine
 		}
 
 		internal virtual void DestroyNow() => destroyed = true;
-
-		public static void DontDestroyOnLoad(Object target) { }
 
 		/// <summary>A copy of a plain asset (mesh, material...): the same field values, a new identity.</summary>
 		internal virtual Object Copy()

@@ -51,8 +51,6 @@ namespace UnityEngine
 			return parentTransform == null ? local : parentTransform.TransformPoint(local);
 		}
 
-		public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
-
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			var inParent = parentTransform == null ? p : parentTransform.InverseTransformPoint(p);
@@ -60,36 +58,11 @@ namespace UnityEngine
 			return new Vector3(unrotated.x / localScl.x, unrotated.y / localScl.y, unrotated.z / localScl.z);
 		}
 
-		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-		public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
-		public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
-
-		public void Translate(Vector3 translation) => position += rotation * translation;
-		public void Rotate(Vector3 eulers) => localRot = localRot * Quaternion.Euler(eulers);
-		public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-
 		public Transform parent { get => parentTransform; set => SetParent(value, true); }
-		public Transform root => parentTransform == null ? this : parentTransform.root;
 		public int childCount => children.Count;
 		public Transform GetChild(int index) => children[index];
-		public int GetSiblingIndex() => parentTransform == null ? 0 : parentTransform.children.IndexOf(this);
-		public void SetSiblingIndex(int index)
-		{
-			if (parentTransform == null)
-				return;
-			parentTransform.children.Remove(this);
-			parentTransform.children.Insert(System.Math.Min(index, parentTransform.children.Count), this);
-		}
 		public Transform Find(string n) => children.FirstOrDefault(c => c.name == n);
-		public bool IsChildOf(Transform p) => this == p || parentTransform != null && parentTransform.IsChildOf(p);
 		public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
-
-		public void DetachChildren()
-		{
-			foreach (var c in children.ToArray())
-				c.SetParent(null, true);
-		}
 
 		public void SetParent(Transform p) => SetParent(p, true);
 
@@ -179,6 +152,5 @@ namespace UnityEngine
 		public Vector2 anchoredPosition { get; set; }
 		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
-		public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
 	}
 }
