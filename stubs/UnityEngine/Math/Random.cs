@@ -62,15 +62,5 @@ namespace UnityEngine
                 return (int)(minInclusive + (long)(NextUInt() % (uint)((long)maxExclusive - minInclusive)));
             return (int)(minInclusive - (long)(NextUInt() % (uint)((long)minInclusive - maxExclusive)));
         }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float angle = value * 2f * Mathf.PI;
-                float radius = Mathf.Sqrt(value);
-                return new Vector2(Mathf.Cos(angle) * radius, Mathf.Sin(angle) * radius);
-            }
-        }
     }
 }
