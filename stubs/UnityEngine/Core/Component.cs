@@ -21,7 +21,7 @@ namespace UnityEngine
 		public T GetComponent<T>() => owner.GetComponent<T>();
 		public T[] GetComponents<T>() => owner.GetComponents<T>();
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => owner.SendMessage(methodName, value, options);
+		public void SendMessage(string methodName) => owner.SendMessage(methodName);
 
 		/// <summary>Messages go to MonoBehaviours; in edit mode only to [ExecuteInEditMode] ones.</summary>
 		internal bool Receives => this is MonoBehaviour && (Application.isPlaying || Messages.RunsInEditMode(GetType()));

@@ -9,8 +9,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-	public enum SendMessageOptions { RequireReceiver }
-
 	public sealed class GameObject : Object
 	{
 		internal readonly List<Component> components = new List<Component>();
@@ -30,7 +28,6 @@ namespace UnityEngine
 
 		public Transform transform => (Transform)components[0];
 		public int layer { get; set; }
-		public bool isStatic { get; set; }
 		public string tag { get => objectTag; set => objectTag = value; }
 		public bool CompareTag(string tag) => objectTag == tag;
 		public bool activeSelf => active;
@@ -122,13 +119,13 @@ namespace UnityEngine
 		public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => transform.GetComponentsInChildren<T>(includeInactive);
 
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		public void SendMessage(string methodName)
 		{
 			bool received = false;
 			foreach (var c in components.ToArray())
 				if (c is MonoBehaviour mb && !mb.destroyed)
-					received |= Messages.Send(mb, methodName, value == null ? null : new[] { value }, false);
-			if (!received && options == SendMessageOptions.RequireReceiver)
+					received |= Messages.Send(mb, methodName);
+			if (!received)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
@@ -170,7 +167,7 @@ namespace UnityEngine
 
 		GameObject CloneShell(Dictionary<Object, Object> map, Transform parent)
 		{
-			var copy = new GameObject(name + (parent == null ? "(Clone)" : "")) { layer = layer, tag = tag, hideFlags = hideFlags, active = active, isStatic = isStatic };
+			var copy = new GameObject(name + (parent == null ? "(Clone)" : "")) { layer = layer, tag = tag, hideFlags = hideFlags, active = active };
 			map[this] = copy;
 			if (transform is RectTransform)
 				copy.AddComponentInternal(typeof(RectTransform));
@@ -199,16 +196,11 @@ namespace UnityEngine
 			{
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (t.Namespace != null && t.Namespace.StartsWith("UnityEngine") ? false : !IsSerialized(f))
+					// The stand-in's own components copy all their state; the project's, their serialized fields.
+					bool standIn = t.Namespace != null && t.Namespace.StartsWith("UnityEngine");
+					if (!standIn && !IsSerialized(f) || typeof(Delegate).IsAssignableFrom(f.FieldType))
 						continue;
-					if (typeof(Delegate).IsAssignableFrom(f.FieldType))
-						continue;
-					var value = f.GetValue(src);
-					if (value is Object o && map.TryGetValue(o, out var mapped))
-						value = mapped;
-					else if (value != null && !(value is Object) && !(value is string) && !f.FieldType.IsValueType && !typeof(Delegate).IsAssignableFrom(f.FieldType))
-						value = DeepCopy(value, map);
-					f.SetValue(dst, value);
+					f.SetValue(dst, DeepCopy(f.GetValue(src), map));
 				}
 			}
 			dst.enabledFlag = src.enabledFlag;

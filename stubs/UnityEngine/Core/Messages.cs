@@ -28,15 +28,10 @@ namespace UnityEngine
 
 		internal static bool Declares(Object target, string name, int argCount = 0) => Find(target.GetType(), name, argCount) != null;
 
-		/// <summary>Sends a message; a one-value message also reaches a method without parameters.</summary>
-		internal static bool Send(Object target, string name, object[] args = null, bool exactArgs = true)
+		/// <summary>Sends a message to the method of that name taking these arguments, if declared.</summary>
+		internal static bool Send(Object target, string name, object[] args = null)
 		{
 			var method = Find(target.GetType(), name, args?.Length ?? 0);
-			if (method == null && !exactArgs && args != null && args.Length == 1)
-			{
-				method = Find(target.GetType(), name, 0);
-				args = null;
-			}
 			if (method == null)
 				return false;
 			try
