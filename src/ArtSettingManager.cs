@@ -597,8 +597,8 @@ namespace Magic.Visual {
         // always holds the base setting.
         for (var i = 0; i < count - 1; i++) {
           var index = i + (firstArtSettingIndex == -1 ? 0 : firstArtSettingIndex);
-          if ((artsettings[index] == lastArtsettingLayers[i + 1].artsetting &&
-               blends[index] != lastArtsettingLayers[i + 1].blend) || artsettings[index].callUpdate) {
+          if (artsettings[index] != lastArtsettingLayers[i + 1].artsetting ||
+              blends[index] != lastArtsettingLayers[i + 1].blend || artsettings[index].callUpdate) {
             artsettings[index].callUpdate = false;
             artsettingLayerChanged = true;
             break;

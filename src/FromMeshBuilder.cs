@@ -12,8 +12,8 @@ namespace Magic.Visual {
 
             Color[] myColors = null;
 
-            // White leaves the source colours unchanged, so no new array is allocated for it.
-            if (myColor != Color.white) {
+            // White leaves one-per-vertex source colours unchanged, so no new array is allocated for them.
+            if (myColor != Color.white || source.colors == null || source.colors.Length != source.vertices.Length) {
                 myColors = new Color[source.vertices.Length];
                 // The source colours are used only when there is one per vertex; otherwise each
                 // vertex gets the plain tint.

@@ -160,7 +160,8 @@ namespace Magic.Visual
 
         void OnPopulatedObjectChange(PopulatedObject.Events change, PopulatedObject populatedObject)
         {
-            if (change == PopulatedObject.Events.Update)
+            // Only a live, enabled Populate repopulates; a disabled or destroyed one stays hooked on the reference.
+            if (change == PopulatedObject.Events.Update && this && isActiveAndEnabled)
                 PopulateObjects();
         }
 

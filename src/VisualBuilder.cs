@@ -256,7 +256,7 @@ namespace Magic.Visual
 		private void ApplyMesh(bool dirtyPrefab)
 		{
 			Mesh mesh = BuildSharedMeshWith(customMesh, false);
-			Fluid.FluidVelocityModifier velocityModifier = GetComponent<Fluid.FluidVelocityModifier>();
+			Fluid.FluidVelocityModifier velocityModifier = MyGameGO.GetComponent<Fluid.FluidVelocityModifier>();
 			if (velocityModifier)
 			{
 				velocityModifier.ApplyModification(ref mesh);

@@ -90,7 +90,17 @@ namespace Tests
             def.exposure = 3;
             Sphere(0, 5, 0.5f, Color.red, 0.5f, 4, 2);
             Sphere(0, 1, 0.5f, Color.blue, 0.2f, 0, 6);
-            Sphere(1000, 0, 1, Color.green, 0.1f, 9, 9);
+            Sphere(1000, 0, 0.7f, Color.green, 0.1f, 9, 9);
+            // Another sphere in the same slot is a change too: West -> East -> back to West.
+            Sphere(2000, 0, 0.9f, Color.white, 0.3f, 0, 0);
+            foreach (var x in new[] { 1000, 1000, 2000, 1000 })
+            {
+                main.transform.position = new Vector3(x, 0, -10);
+                Host.Frame();
+            }
+            Near(new Color(0, 0.7f, 0), main.backgroundColor);
+            Near(0.37f, ArtSettingManager.ArtsettingScene.globalBlur);
+            main.transform.position = new Vector3(0, 0, -10);
             Host.Frame();
             // default 1 -> far (0.5 of the way to 0.5) -> near (0.5 of the way to 0.2)
             Near(new Color(0.25f, 0, 0.5f), main.backgroundColor);

@@ -98,6 +98,12 @@ namespace Tests
             Host.Frame(0.02f);
             Assert.Equal(0, go.transform.childCount);
             Assert.True(fluid.GetFluid_Blend_Tex() == null && advect == null);
+
+            // Re-enabled at low, the destroyed front layer is gone and no longer stepped.
+            data.quality = Q.low;
+            fluid.enabled = true;
+            Host.Frame(0.02f);
+            Assert.Null(Field<RenderTexture[]>(fluid, "rendering_FrontBlend_Rt"));
             Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         }
 
@@ -163,6 +169,14 @@ namespace Tests
             Color[] Colors() => go.GetComponent<MeshFilter>().sharedMesh.colors;
             // end (0, 10) turned 90 degrees, times linear 2.
             Assert.All(Colors(), c => Near(new Vector4(-20, 0, 0, 1), new Vector4(c.r, c.g, c.b, c.a)));
+            // A parented builder shows its mesh on the parent, where the modifier then sits.
+            var parent = new GameObject("Ink");
+            parent.AddComponent<FluidVelocityModifier>().linear = 2;
+            var child = new GameObject("Child");
+            child.transform.SetParent(parent.transform);
+            child.AddComponent<TextureGridMeshBuilder>().textureReference = new Texture2D(2, 2);
+            child.GetComponent<VisualBuilder>().Build();
+            Assert.All(parent.GetComponent<MeshFilter>().sharedMesh.colors, c => Near(new Vector4(0, 20, 0, 1), new Vector4(c.r, c.g, c.b, c.a)));
 
             Host.EnterPlayMode();
             Host.Frame();
@@ -238,7 +252,7 @@ namespace Tests
             var source = new GameObject("Source").AddComponent<Camera>();
             source.targetTexture = new RenderTexture(64, 32, 0);
             var bgGo = Inactive("Background");
-            bgGo.AddComponent<Camera>();
+            var bgTarget = bgGo.AddComponent<Camera>().targetTexture = new RenderTexture(32, 32, 0);
             var background = bgGo.AddComponent<BackgroundFromRT>();
             background.shader = shader;
             background.cameraBackground = source;
@@ -259,6 +273,7 @@ namespace Tests
             Host.Frame();
 
             Assert.Same(source.targetTexture, Field<Material>(background, "clearMat").GetTexture("_MainTex"));
+            Assert.True(bgTarget.IsCreated()); // drawn into its own camera's target
             var fgMat = Field<Material>(foreground, "mat");
             Assert.Same(source.targetTexture, fgMat.GetTexture("_TextureB"));
             Assert.Equal(16, fgMat.GetTexture("_TextureA").width);

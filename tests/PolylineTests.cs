@@ -137,6 +137,12 @@ namespace Tests
             rock.populateObjectProperties.probability = 0;
             rock.Apply();
             Assert.Empty(Copies(populate));
+
+            // A disabled Populate no longer follows its reference.
+            populate.enabled = false;
+            rock.populateObjectProperties.probability = 1;
+            rock.Apply();
+            Assert.Empty(Copies(populate));
             Assert.Empty(errors);
         }
 

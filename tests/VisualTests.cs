@@ -165,6 +165,10 @@ namespace Tests
             Assert.Equal(b.source.vertices, mesh.vertices);
             Assert.Equal(new[] { 0, 2, 1 }, mesh.triangles);
             Assert.All(mesh.colors, c => Assert.Equal(new Color(0.5f, 0.25f, 0, 0.5f), c));
+            // A source without colours, untinted, gets white on each vertex.
+            b.source.colors = new Color[0];
+            b.MyColor = Color.white;
+            Assert.Equal(new[] { Color.white, Color.white, Color.white }, go.GetComponent<MeshFilter>().sharedMesh.colors);
         }
 
         [Fact]

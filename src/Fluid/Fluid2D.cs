@@ -873,6 +873,7 @@ public class Fluid2D:MonoBehaviour {
         for( var i = 0; i < buffer_.Length; i++ ) {
             DestroyImmediate( buffer_[ i ] );
         }
+        buffer_ = null;
     }
 
     private static void DestroyBuffer( ref RenderTexture buffer_ ) {
@@ -881,6 +882,7 @@ public class Fluid2D:MonoBehaviour {
         }
 
         DestroyImmediate( buffer_ );
+        buffer_ = null;
     }
 
     /// <summary>

@@ -102,6 +102,7 @@ namespace UnityEngine
 			{
 				if (camera.destroyed || !camera.isActiveAndEnabled)
 					continue;
+				RenderTexture.active = camera.targetTexture;
 				SendToObject(camera.gameObject, "OnPreRender");
 				if (camera.gameObject.components.Any(c => c.live && Messages.Declares(c, "OnRenderImage", 2)))
 				{
