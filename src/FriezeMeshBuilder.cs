@@ -269,7 +269,7 @@ namespace Magic.Visual {
                 
                 var totalDistance = 0f;
                 // Throws IndexOutOfRange when the array has length 0 (for example ending with 4
-                // points); the catch below only logs it.
+                // points); the catch below logs it and builds nothing.
                 distances[0] = totalDistance;
 
                 switch (type) {
@@ -318,10 +318,9 @@ namespace Magic.Visual {
                             distances[i] = totalDistance;
                         }
 
-                        // Rounding to a whole number of repeats lets the end cap meet a complete
-                        // tile. If the total is below 1 this ratio is 0, and at exactly 0 it is
-                        // NaN.
-                        var distRatio2 = Mathf.FloorToInt(totalDistance) / totalDistance;
+                        // Rounding to a whole number of repeats (at least 1) lets the end cap meet a
+                        // complete tile; a zero length body keeps its zero distances.
+                        var distRatio2 = totalDistance > 0 ? Mathf.Max(1, Mathf.FloorToInt(totalDistance)) / totalDistance : 0;
                         for (var i = 0; i < distances.Length; i++) {
                             distances[i] *= distRatio2;
                         }
@@ -536,9 +535,9 @@ namespace Magic.Visual {
                 }
             }
             catch (Exception e) {
-                // Errors are only logged; the partly filled arrays from this call, or from an
-                // earlier one, are still returned.
+                // Errors are logged and no mesh is returned, rather than partly filled arrays.
                 MagicDebug.DebugLogError(e.Message);
+                return null;
             }
 
             var meshbuilderMesh = new MeshBuilder.MeshbuilderMesh {

@@ -77,5 +77,23 @@ namespace Tests
 				Assert.All(colors.Skip(row * 3).Take(3), c => Assert.Equal(expected, c));
 			}
 		}
+
+		[Fact]
+		public void J6_FriezeMeshBuilder_EndingScalesShortBodyToOneTileAndFailsEmpty()
+		{
+			var go = new GameObject("Ending");
+			var frieze = go.AddComponent<FriezeMeshBuilder>();
+			frieze.type = FriezeMeshBuilder.sFriezeType.ending;
+			// Four points are too few for an ending strip: the builder gives no mesh.
+			go.GetComponent<VisualBuilder>().Build();
+			Assert.Null(frieze.mesh);
+			Assert.Equal(0, go.GetComponent<MeshFilter>().sharedMesh.vertexCount);
+
+			// Six points 1 apart: a body from point 2 to 3, 0.2 long at uvScale 0.2, spans one tile.
+			frieze.Polyline2D.SetPointsLocalSpace2D(Enumerable.Range(0, 6).Select(x => new Vector2(x, 0)).ToArray());
+			go.GetComponent<VisualBuilder>().Build();
+			var uv = go.GetComponent<MeshFilter>().sharedMesh.uv;
+			Assert.Equal(new[] { 0f, 1f }, new[] { uv[6].x, uv[9].x });
+		}
 	}
 }
