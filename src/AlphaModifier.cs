@@ -44,9 +44,7 @@ namespace Magic.Visual
             Quaternion oppositeRotation = Quaternion.Euler(0, 0, -rotationStartToEnd), verticalNormRotation= Quaternion.Euler(0, 0, rotationStartToEnd);
 
          
-            // contrast 2 maps alpha a to (a-0.5)*2+0.25; the expression shifts by 0.5/contrast,
-            // not 0.5, so midtones move as well as spread.
-            float contrast = 1f / this.contrast;
+            // contrast 2 maps alpha a to (a-0.5)*2+0.5, spreading alpha around the midpoint 0.5.
 
             switch (type)
             {
@@ -60,7 +58,7 @@ namespace Magic.Visual
                         if (invert)
                             dist = dist * -1 + 1;
                         Color col = colors[i];
-                        colorArray[i] = new Color(col.r, col.g, col.b, Mathf.Clamp01((Mathf.Clamp01(col.a * dist) - 0.5f) * this.contrast + 0.5f* contrast));
+                        colorArray[i] = new Color(col.r, col.g, col.b, Mathf.Clamp01((Mathf.Clamp01(col.a * dist) - 0.5f) * contrast + 0.5f));
 
                     }
 
@@ -84,7 +82,7 @@ namespace Magic.Visual
                         if (invert)
                             dist = dist * -1 + 1;
                         Color col = colors[i];
-                        colorArray[i] = new Color(col.r, col.g, col.b, Mathf.Clamp01((Mathf.Clamp01(col.a * dist) - 0.5f) * this.contrast + 0.5f * contrast));
+                        colorArray[i] = new Color(col.r, col.g, col.b, Mathf.Clamp01((Mathf.Clamp01(col.a * dist) - 0.5f) * contrast + 0.5f));
 
                     }
                     break;

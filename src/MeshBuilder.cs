@@ -37,7 +37,7 @@ namespace Magic.Visual
                 scale.x = scale.x * fscale.x / tScale.x;
                 scale.y = scale.y * fscale.y / tScale.y;
                 scale.z = scale.z * fscale.z / tScale.z;
-                rotation = (rotation * @from.rotation) * Quaternion.Inverse(target.rotation);
+                rotation = Quaternion.Inverse(target.rotation) * (@from.rotation * rotation);
 
                 OnLocalTransformChange();
             }
@@ -76,9 +76,7 @@ namespace Magic.Visual
         {
             if (mesh == null)
             {
-                // Uses the field directly, so this throws if the builder was never created through
-                // the VisualBuilder property.
-                visualBuilder.Build();
+                VisualBuilder.Build();
             }
 
             if (mesh?.vertices == null)
@@ -103,10 +101,10 @@ namespace Magic.Visual
 
             return new Vector3[]
             {
-                visualBuilder.transform.TransformPoint(new Vector2(minX, minY)),
-                visualBuilder.transform.TransformPoint(new Vector2(minX, maxY)),
-                visualBuilder.transform.TransformPoint(new Vector2(maxX, maxY)),
-                visualBuilder.transform.TransformPoint(new Vector2(maxX, minY))
+                VisualBuilder.transform.TransformPoint(new Vector2(minX, minY)),
+                VisualBuilder.transform.TransformPoint(new Vector2(minX, maxY)),
+                VisualBuilder.transform.TransformPoint(new Vector2(maxX, maxY)),
+                VisualBuilder.transform.TransformPoint(new Vector2(maxX, minY))
             };
         }
 

@@ -214,6 +214,10 @@ namespace Tests
             var mesh = Built(go);
             Assert.Equal(new[] { 0f, 0.5f, 1f }, new[] { At(mesh, -50, 0).a, At(mesh, 0, 50).a, At(mesh, 50, -50).a });
             Assert.Equal(1, At(mesh, -50, 0).r);
+            // Contrast spreads alpha around 0.5, which stays put.
+            a.contrast = 0.5f;
+            mesh = Built(go);
+            Assert.Equal(new[] { 0.25f, 0.5f, 0.75f }, new[] { At(mesh, -50, 0).a, At(mesh, 0, 50).a, At(mesh, 50, -50).a });
         }
 
         [Fact]
@@ -295,6 +299,15 @@ namespace Tests
             Near(new Vector3(10, 2, -1), v[4]);
             Near(new Vector3(8, 0, -1), v[5]);
             Assert.Equal(new[] { 0, 2, 1, 3, 5, 4 }, mesh.triangles);
+
+            // Moved between parents, the transform keeps its world rotation.
+            var from = new GameObject("From").transform;
+            var into = new GameObject("Into").transform;
+            from.rotation = Quaternion.Euler(90, 0, 0);
+            into.rotation = Quaternion.Euler(0, 90, 0);
+            var world = from.rotation * near.localTransform.rotation;
+            near.localTransform.SetLocalInto(from, into);
+            Near(world * new Vector3(1, 2, 3), into.rotation * near.localTransform.rotation * new Vector3(1, 2, 3));
         }
 
         [Fact]
