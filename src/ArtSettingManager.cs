@@ -587,7 +587,7 @@ namespace Magic.Visual {
         artsettingLayerChanged = true;
       }
       else
-        artsettingLayerChanged = lastArtsettingLayers.Count != count;
+        artsettingLayerChanged |= lastArtsettingLayers.Count != count;
 
 
       if (directArtsettings != null && directArtsettings.Count > 0)
@@ -606,13 +606,15 @@ namespace Magic.Visual {
         }
       }
 
-      while (lastArtsettingLayers.Count - 1 > count) {
+      while (lastArtsettingLayers.Count > count) {
         lastArtsettingLayers.RemoveAt(lastArtsettingLayers.Count - 1);
       }
 
-      // Caches this frame's layers for the next frame's comparison, using the same i + 1 offset.
+      // Caches this frame's layers for the next frame's comparison, in the slots it reads: hit index
+      // minus the base index, plus 1.
       for (var i = firstArtSettingIndex == -1 ? 0 : firstArtSettingIndex; i < artsettings.Count; i++) {
-        if (lastArtsettingLayers.Count <= i + 1) {
+        var slot = i - (firstArtSettingIndex == -1 ? 0 : firstArtSettingIndex) + 1;
+        if (lastArtsettingLayers.Count <= slot) {
           lastArtsettingLayers.Add(new LayerArtsetting {
             artsetting = artsettings[i],
             blend = blends[i]
@@ -620,8 +622,8 @@ namespace Magic.Visual {
           continue;
         }
 
-        lastArtsettingLayers[i + 1].artsetting = artsettings[i];
-        lastArtsettingLayers[i + 1].blend = blends[i];
+        lastArtsettingLayers[slot].artsetting = artsettings[i];
+        lastArtsettingLayers[slot].blend = blends[i];
       }
 
       // The full blend is rebuilt only on a change. The base is copied into START, then each hit

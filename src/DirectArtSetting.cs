@@ -14,7 +14,7 @@ namespace Magic.Visual
 		public float blend = 0;
 		public bool autoPlay = false;
 		public bool autoFadeOutOnDisable = false;
-		void Start()
+		void Awake()
 		{
 			// With an empty list, the ArtSetting on this object becomes the sole entry.
 			if (directArtSetting.Length == 0)
@@ -26,7 +26,7 @@ namespace Magic.Visual
 
         public void OnEnable()
         {
-            // Only the first entry is auto-played; index 0 must exist when the array is non-empty.
+            // Only the first entry is auto-played; Awake has filled an empty array with this object's setting.
             if (autoPlay && directArtSetting != null && directArtSetting[0] != null)
                 PlayArtsetting(0);
         }

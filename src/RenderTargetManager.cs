@@ -33,8 +33,7 @@ namespace Magic.Visual
 
         public void Start()
         {
-            // Removing before adding keeps the handler from being registered twice if Start runs
-            // again; OnDisable here never unsubscribes.
+            // Removing before adding keeps the handler registered once, as OnEnable has added it too.
             RenderPipelineManager.beginFrameRendering -= OnBeginFrameRendering;
             RenderPipelineManager.beginFrameRendering += OnBeginFrameRendering;
         }
@@ -42,6 +41,7 @@ namespace Magic.Visual
 
         public void OnEnable()
         {
+            RenderPipelineManager.beginFrameRendering += OnBeginFrameRendering;
             // On first enable screenRez is still zero, so CreateRenderTarget returns early and the
             // real texture appears on the first frame render.
             CreateRenderTarget();
@@ -50,6 +50,7 @@ namespace Magic.Visual
 
         public void OnDisable()
         {
+            RenderPipelineManager.beginFrameRendering -= OnBeginFrameRendering;
             DestroyRenderTarget();
         }
 

@@ -167,7 +167,7 @@ public static class TextureForge
     }
 
     /// <summary>
-    /// The intermediate Texture2D is not destroyed here and remains a live object after the copy.
+    /// The intermediate Texture2D is destroyed once copied.
     /// </summary>
     public static RenderTexture GetGradientRenderTexture(Gradient gradient, int resolution = 256, string name = "")
     {
@@ -180,6 +180,7 @@ public static class TextureForge
 
         renderTexture.Create();
         Graphics.Blit(baseTex, renderTexture);
+        Object.DestroyImmediate(baseTex);
         return renderTexture;
     }
 
@@ -190,16 +191,17 @@ public static class TextureForge
     {
         Texture2D baseTex = GetTexture1DFromGradient(gradient, resolution);
         Graphics.Blit(baseTex, renderTexture);
+        Object.DestroyImmediate(baseTex);
     }
 
     /// <summary>
-    /// The texture is resolution by resolution, but only resolution times gradient count colors are
-    /// filled, interleaved with gradients varying fastest.
+    /// The texture is one column per gradient and resolution rows high: row i holds each gradient
+    /// evaluated at i / resolution.
     /// </summary>
     public static Texture2D GetTexture2DFromMutipleGradients(Gradient[] gradient, int resolution)
     {
         var step = 1f / resolution;
-        var tex = new Texture2D(resolution, resolution, cGradiantFormat, false)
+        var tex = new Texture2D(gradient.Length, resolution, cGradiantFormat, false)
         {
             filterMode = FilterMode.Bilinear,
             wrapMode = TextureWrapMode.Clamp,

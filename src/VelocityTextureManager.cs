@@ -56,6 +56,7 @@ namespace Magic.Visual
 
         public void OnEnable()
         {
+            RenderPipelineManager.beginFrameRendering += OnBeginFrameRendering;
             SetupRenderTextureAndMaterial();
         }
 

@@ -120,6 +120,25 @@ namespace Tests
             def.GetComponent<FogSetting>().SendMessage("OnValidate");
             Host.Frame();
             Near(0.475f, ArtSettingManager.ArtsettingScene.globalBlur);
+            // A base setting flagged for update is reapplied: 0.6 -> 0.55 -> 0.375.
+            (def.blurMultiplier, def.callUpdate) = (0.6f, true);
+            Host.Frame();
+            Near(0.375f, ArtSettingManager.ArtsettingScene.globalBlur);
+
+            // One area fewer, then a full setting nearer than another area (base at index 1):
+            // each is applied once, then left alone.
+            Sphere(3000, 5, 0.5f, Color.red, 0.5f, 4, 2);
+            var full = Sphere(3000, 1, 1, Color.white, 0.4f, 0, 0);
+            full.enableExposure = full.enableLUT = true;
+            foreach (var (x, blur) in new[] { (1000, 0.25f), (3000, 0.4f) })
+            {
+                main.transform.position = new Vector3(x, 0, -10);
+                Host.Frame();
+                Near(blur, ArtSettingManager.ArtsettingScene.globalBlur);
+                ArtSettingManager.ArtsettingScene.globalBlur = 7;
+                Host.Frame();
+                Assert.Equal(7f, ArtSettingManager.ArtsettingScene.globalBlur);
+            }
         }
 
         [Fact]
@@ -177,6 +196,14 @@ namespace Tests
             EventManager.TriggerEvent((int)EventList.ALL_SCENE_LOADED);
             Host.Frame();
             Assert.Equal(1f, ArtSettingManager.ArtsettingScene.globalBlur);
+
+            // autoPlay with an empty list plays the object's own setting from the first enable.
+            var own = Off("Own");
+            own.AddComponent<ArtSetting>();
+            var auto = own.AddComponent<DirectArtSetting>();
+            (auto.directArtSetting, auto.autoPlay) = (new ArtSetting[0], true);
+            own.SetActive(true);
+            Assert.Same(own.GetComponent<ArtSetting>(), Assert.Single(mgr.directArtsettings).artsetting);
         }
 
         [Fact]
@@ -244,6 +271,10 @@ namespace Tests
             Assert.Same(b, blend.GetTexture("_TextureB"));
             Near(0.3f, blend.GetFloat("_BlendAmount"));
             Assert.Same(target, RenderTexture.active);
+            // One column per gradient, one row per step.
+            var grid = TextureForge.GetTexture2DFromMutipleGradients(new[] { g, new Gradient(), g }, 4);
+            Assert.Equal((3, 4), (grid.width, grid.height));
+            Near(0.5f, grid.GetPixel(2, 2).r);
             TextureForge.MultiplyTexture(a, target, 2);
             Near(2f, TextureForge.multiplyTextureMat.GetFloat("_Multiply"));
             Assert.Same(a, TextureForge.multiplyTextureMat.mainTexture);

@@ -138,6 +138,13 @@ namespace Tests
             main.enabled = false;
             Host.Frame();
             Assert.True(manager.renderTexture == null && go.GetComponent<Camera>().targetTexture == null);
+            // Disabled, it builds no target; enabled again, it does.
+            (main.enabled, manager.enabled) = (true, false);
+            Host.Frame();
+            Assert.True(manager.renderTexture == null);
+            manager.enabled = true;
+            Host.Frame();
+            Assert.Equal(128, manager.renderTexture.width);
         }
 
         [Fact]
@@ -169,6 +176,10 @@ namespace Tests
             Host.Frame();
             published = Shader.GetGlobalTexture("MyVelocity");
             Assert.Equal((128, 72), (published.width, published.height));
+            velocity.enabled = false;
+            velocity.enabled = true;
+            Host.Frame();
+            Assert.True(Shader.GetGlobalTexture("MyVelocity") != null); // simulated again once re-enabled
         }
     }
 }
