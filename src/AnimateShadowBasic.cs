@@ -67,6 +67,7 @@ public class AnimateShadowBasic : SingletonMagic<AnimateShadowBasic>
         if (globalShadowRT)
         {
             globalShadowRT.Release();
+            DestroyImmediate(globalShadowRT);
         }
 
         // Repeat wrap lets shaders tile the shadow by sampling outside 0 to 1.
@@ -103,6 +104,12 @@ public class AnimateShadowBasic : SingletonMagic<AnimateShadowBasic>
         shadowMat.SetFloat(idShadowHDRBias, data.HDRBias);
 
         RenderGlobalShadowTexture();
+    }
+
+    private void OnDestroy()
+    {
+        DestroyImmediate(globalShadowRT);
+        DestroyImmediate(shadowMat);
     }
 
     void RenderGlobalShadowTexture()

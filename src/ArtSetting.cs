@@ -98,6 +98,12 @@ public class ArtSetting : MonoBehaviour
         UpdateBlurParams();
     }
 
+    private void OnDestroy()
+    {
+        if (_shadowRampRt) DestroyImmediate(_shadowRampRt);
+        if (_shadowGradientTexture2D) DestroyImmediate(_shadowGradientTexture2D);
+    }
+
     private void Reset()
     {
         var gOb = gameObject;

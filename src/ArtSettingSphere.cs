@@ -40,7 +40,7 @@ namespace Magic.Visual
         {
             if (circle2D)
             {
-                circle2D.enabled = true;
+                circle2D.enabled = intensity != 0;
             }
         }
         private void OnDisable()

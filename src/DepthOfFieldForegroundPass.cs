@@ -27,6 +27,10 @@ namespace Magic.Visual
             thisCam.clearFlags = CameraClearFlags.Nothing;
             matBlitRGAlphaReset = new Material(blitRGBAlphaReset);
         }
+        private void OnDestroy()
+        {
+            DestroyImmediate(matBlitRGAlphaReset);
+        }
         // Called by camera before it renders the scene
         private void OnPreRender()
         {
