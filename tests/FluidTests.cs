@@ -93,6 +93,9 @@ namespace Tests
             var yScreen = 10f * Mathf.Tan(30f * Mathf.Deg2Rad) * 2f * 1.2f;
             var screen = go.transform.Find("_SimulationScreen");
             Near(new Vector4(yScreen * 2, yScreen, 1, 5), new Vector4(screen.localScale.x, screen.localScale.y, 1, screen.position.z));
+            // Each quad shows its layer's newest buffer after the frame's swaps.
+            foreach (var (quad, layer) in new[] { (screen, "Blend"), (screen.Find("_Add"), "Add"), (screen.Find("_FrontBlend"), "FrontBlend") })
+                Assert.Same(Field<RenderTexture[]>(fluid, $"rendering_{layer}_Rt")[0], quad.GetComponent<MeshRenderer>().sharedMaterial.mainTexture);
 
             fluid.enabled = false;
             Host.Frame(0.02f);
@@ -180,12 +183,33 @@ namespace Tests
 
             Host.EnterPlayMode();
             Host.Frame();
-            Assert.All(Colors(), c => Near(new Vector4(-17, 4, 0, 1), new Vector4(c.r, c.g, c.b, c.a)));
+            Assert.All(Colors(), c => Near(new Vector4(-20, 0, 0, 1), new Vector4(c.r, c.g, c.b, c.a)));
             go.transform.position = new Vector3(4, 4, 0);
             Host.Frame();
             Assert.All(Colors(), c => Near(new Vector4(-19, 0, 0, 1), new Vector4(c.r, c.g, c.b, c.a)));
             Host.Frame();
             Assert.All(Colors(), c => Near(new Vector4(-20, 0, 0, 1), new Vector4(c.r, c.g, c.b, c.a)));
+            Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+        }
+
+        [Fact]
+        public void J29_FluidVelocityModifier_SteadySpinKeepsItsSwirl()
+        {
+            var go = Inactive("Spinner");
+            go.AddComponent<TextureGridMeshBuilder>().textureReference = new Texture2D(2, 2);
+            go.AddComponent<FluidVelocityModifier>().dynamicRotation = 0.01f;
+            go.SetActive(true);
+            go.GetComponent<VisualBuilder>().Build();
+            Host.EnterPlayMode();
+            Host.Frame();
+            go.transform.rotation = Quaternion.Euler(0, 0, 120);
+            Host.Frame();
+            var colors = go.GetComponent<MeshFilter>().sharedMesh.colors;
+            Assert.Contains(colors, c => c.r != 0);
+            // The same turn of 120 degrees on the other half of the circle swirls the same way.
+            go.transform.rotation = Quaternion.Euler(0, 0, 240);
+            Host.Frame();
+            Assert.All(colors.Zip(go.GetComponent<MeshFilter>().sharedMesh.colors), c => Assert.True(Mathf.Abs(c.First.r - c.Second.r) + Mathf.Abs(c.First.g - c.Second.g) < 1e-3f));
             Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         }
 

@@ -165,6 +165,9 @@ public class Fluid2D:MonoBehaviour {
     public void OnEnable() {
         thisTrans       = GetComponent<Transform>();
         cameraToFollow  = Camera.main;
+        // The first step measures the move and zoom from the view as it is now.
+        lastPosition    = thisTrans.position;
+        lastFov         = cameraToFollow.fieldOfView;
 
         switch (data.quality) {
             case Fluid2D_Data.eQuality.ultra:
@@ -292,8 +295,8 @@ public class Fluid2D:MonoBehaviour {
         var meshFltr             = simulationScreen.AddComponent<MeshFilter>();
         meshFltr.sharedMesh      = _buildQuad();
 
-        // This fetches [0] once; later swaps change which texture is newest, while the material
-        // keeps this one.
+        // This fetches [0] for the first frame; each step's swaps change which texture is newest,
+        // so OnPreRenderFluid2D fetches it again after them, as it does for the add and front quads.
         Rendering_Blend_Mat.mainTexture = GetFluid_Blend_Tex();
 
         if ( addLayerEnable && simulationCameraGO is not null ) {
@@ -330,8 +333,10 @@ public class Fluid2D:MonoBehaviour {
         DestroyRenderTextures();
         _destroyMaterials();
 
-        // destroy simulation meshFilter (most of times it's a plane)
-        DestroyImmediate( simulationScreen.GetComponent<MeshFilter>().sharedMesh );
+        // destroy the quads' meshes: the screen's and those of its add and front layers
+        foreach ( var meshFilter in simulationScreen.GetComponentsInChildren<MeshFilter>() ) {
+            DestroyImmediate( meshFilter.sharedMesh );
+        }
         DestroyImmediate( screenTrans.gameObject );
 
         if ( groundEraser ) {
@@ -446,6 +451,14 @@ public class Fluid2D:MonoBehaviour {
         
         SynchornizeSimulationWithCamera();
         ComputeSimulation();
+
+        Rendering_Blend_Mat.mainTexture = GetFluid_Blend_Tex();
+        if ( addLayerEnable ) {
+            Rendering_Add_Mat.mainTexture = GetFluid_Add_Tex();
+        }
+        if ( frontLayerEnable ) {
+            Rendering_FrontBlend_Mat.mainTexture = GetFluid_FrontBlend_Tex();
+        }
     }
 
     public void OnPostRenderFluid2D( ScriptableRenderContext context, Camera[] cameras ) {
@@ -475,19 +488,19 @@ public class Fluid2D:MonoBehaviour {
         move            = delta;
         zoom            = 1f-delta.z;
         
-        // The first frame compares against lastPosition (0,0,0) and lastFov 0, so the first shift
-        // and zoom can be large.
         lastPosition    = currentPosition;
         lastFov         = currentFov;
 
         // Fluid rendering
         if ( data.velocityNoiseIntensity > 0f && data.velocityNoise ) {
             AddVelocityNoise();
+        } else {
+            Graphics.Blit( velocityBufferRT[0], simulNoise_RT[0] );
         }
 
         Blend2Texture( ref rendering_Blend_Rt, texture_Blend_Camera.targetTexture, data.textureBlendRGBIntensity, data.textureAlphaIntensity );
         // Dye is advected by simulNoise_RT, not velocityBufferRT; that buffer is refreshed from
-        // velocity only when the noise step runs, otherwise it keeps its earlier contents.
+        // velocity each frame, with the noise added when the noise step runs.
         Advect( ref rendering_Blend_Rt, ref simulNoise_RT, dt );
 
         if ( texture_Add_Camera ) {
@@ -930,20 +943,20 @@ public class Fluid2D:MonoBehaviour {
         }
 
         if( velocityCameraTrans != null ) {
-            velocityCameraTrans.hideFlags = HideFlags.None;
+            velocityCameraTrans.gameObject.hideFlags = HideFlags.None;
         }
 
         if( texture_Blend_CameraTrans != null ) {
-            texture_Blend_CameraTrans.hideFlags = HideFlags.None;
+            texture_Blend_CameraTrans.gameObject.hideFlags = HideFlags.None;
         }
 
         if ( texture_Add_CameraTrans != null ) {
-            texture_Add_CameraTrans.hideFlags = HideFlags.None;
+            texture_Add_CameraTrans.gameObject.hideFlags = HideFlags.None;
         }
 
         // The collider camera exists only when groundEraser is set.
         if( groundEraser ) {
-            colliderCameraTrans.hideFlags = HideFlags.None;
+            colliderCameraTrans.gameObject.hideFlags = HideFlags.None;
         }
     }
 

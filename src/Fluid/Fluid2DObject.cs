@@ -34,8 +34,9 @@ namespace Magic.Visual.Fluid
             }
 
             // Without applyRecursively, only a renderer on this same object is used; if none
-            // exists, SetFluidity receives null.
+            // exists, there is nothing to do.
             var renderer_ = GetComponent<Renderer>();
+            if (renderer_ == null) return;
             if (fluidifyRendering) SetFluidity(renderer_);
             if (dynamicForce != 0 || addConstantForce.x != 0 || addConstantForce.y != 0) AddVelocity(renderer_);
         }

@@ -52,6 +52,8 @@ namespace Magic.Visual.Fluid
         private void Start()
         {
             _transform = GetComponent<Transform>();
+            lastPosition = _transform.position;
+            lastRotationZ = _transform.rotation.eulerAngles.z;
         }
 
         public int priority => 19;
@@ -120,9 +122,8 @@ namespace Magic.Visual.Fluid
                     dynamicRotationForce += 360.0f;
                 }
 
-                // The sign flips with which half of the circle the object faces, so the same turn
-                // speed pushes opposite ways above and below 180 degrees.
-                dynamicRotationForce *= (currentRotationZ > 180) ? dynamicRotation : -dynamicRotation;
+                // The swirl turns the same way as the object, whichever half of the circle it faces.
+                dynamicRotationForce *= dynamicRotation;
 
                 lastRotationZ = currentRotationZ;
             }
@@ -158,7 +159,7 @@ namespace Magic.Visual.Fluid
             // default end of (0, 10, 0) gives 10 times linear.
             Vector2 vector = trans.rotation * end * linear;
             vector += dynamicForce;
-            var num = rotation + (dynamicRotation * dynamicRotationForce);
+            var num = rotation + dynamicRotationForce;
 
             for (var index = 0; index < vertexColorArray.Length; ++index)
             {

@@ -29,6 +29,14 @@ namespace Magic.Visual.Fluid
             }
         }
 
+        private void OnDisable()
+        {
+            if (mat)
+            {
+                DestroyImmediate(mat);
+            }
+        }
+
         private void OnRenderImage(RenderTexture source, RenderTexture destination)
         {
             Mat.SetTexture("_TextureA", source);

@@ -43,6 +43,14 @@ namespace Magic.Visual.Fluid
         }
 
 
+        private void OnDestroy()
+        {
+            if (mat)
+            {
+                Destroy(mat);
+            }
+        }
+
         private void Update()
         {
             // The total is rebuilt each frame, and each component adds to the running sum in array
@@ -120,7 +128,7 @@ namespace Magic.Visual.Fluid
 
         public Transform RefTransform
         {
-            set { transform = value; }
+            set { transform = value; lastPosition = value.position; }
             get { return transform; }
         }
 
@@ -128,7 +136,7 @@ namespace Magic.Visual.Fluid
         {
             position = RefTransform.position;
             // The delta is last minus current, so the force points opposite to the movement. The
-            // first frame measures from the origin.
+            // first frame measures from where the transform was set.
             delta = (lastPosition - position);
             // The limit is squared: an overflowMove of 1 replaces any step longer than 1 unit with
             // overflowVelocity.
