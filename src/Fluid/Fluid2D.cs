@@ -296,7 +296,7 @@ public class Fluid2D:MonoBehaviour {
         meshFltr.sharedMesh      = _buildQuad();
 
         // This fetches [0] for the first frame; each step's swaps change which texture is newest,
-        // so OnPreRenderFluid2D fetches it again after them, as it does for the add and front quads.
+        // so OnPreRenderFluid2D fetches it again after them, for the add and front quads too.
         Rendering_Blend_Mat.mainTexture = GetFluid_Blend_Tex();
 
         if ( addLayerEnable && simulationCameraGO is not null ) {
