@@ -13,7 +13,7 @@ namespace Magic.Visual
         /// </summary>
         public void Start()
         {
-            origin = transform.localPosition;
+            origin = animationMoveData.trans.localPosition;
             animationTime += Random.value * 10.0F;
         }
 
@@ -27,7 +27,7 @@ namespace Magic.Visual
             this.animationMoveData.trans.localPosition = new Vector3(
                 this.animationMoveData.x.Evaluate(this.animationTime) * this.animationMoveData.amplitude + this.origin.x,
                 this.animationMoveData.y.Evaluate(this.animationTime) * this.animationMoveData.amplitude + this.origin.y,
-                transform.localPosition.z
+                this.animationMoveData.trans.localPosition.z
             );
         }
     }

@@ -16,7 +16,7 @@ namespace Magic.Visual
 
         public void Start()
         {
-            if (data.randomizeStart) { randomizeStart = Random.value; }
+            if (data.randomizeStart) { time = randomizeStart = Random.value; }
         }
 
         public void OnEnable()
@@ -27,9 +27,8 @@ namespace Magic.Visual
 
         public void Update()
         {
-            // The random offset is added every frame and the sum wrapped below 1, so with
-            // randomizeStart the step per frame is larger than speed alone gives.
-            time += (Time.deltaTime * data.speed + randomizeStart) % 1f;
+            // With randomizeStart the time starts at the random offset drawn in Start.
+            time += Time.deltaTime * data.speed;
 
             // Once mode clamps at 1, draws that final pose and disables itself; OnEnable restarts
             // from 0.

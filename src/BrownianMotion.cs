@@ -10,8 +10,8 @@ namespace Magic.Visual
 {
     /// <summary>
     /// Adds fractal Perlin noise offsets to a rest pose. The rest pose is captured on the first
-    /// fixed step with position noise on. With a Rigidbody2D the pose is moved through the body;
-    /// otherwise the transform is set.
+    /// fixed step with position noise on, and the rest rotation also on enable. With a
+    /// Rigidbody2D the pose is moved through the body; otherwise the transform is set.
     /// </summary>
     public class BrownianMotion : MonoBehaviour
     {
@@ -123,6 +123,7 @@ namespace Magic.Visual
         {
             rigid = GetComponent<Rigidbody2D>();
             init = false;
+            _initialRotation = transform.rotation;
             // The clocks are rebuilt on every enable, so re-enabling restarts the noise at a new
             // random point and recaptures the rest pose.
             _time = new float[6];
@@ -200,7 +201,7 @@ namespace Magic.Visual
                 init = false;
             }
 
-            // The rotation base comes only from GetInitPos, which is called from the position
+            // The rotation base is taken on enable, and again by GetInitPos in the position
             // branch above.
             if (rotate._enableRotationNoise)
             {

@@ -99,10 +99,10 @@ public class IK2D : MonoBehaviour
 
             if (isElastic)
             {
-                // Elastic mode spreads joints evenly from start to target, stretching bones past
-                // their rest lengths.
+                // Elastic mode spreads joints evenly from start (the root bone when unset) to
+                // target, stretching bones past their rest lengths.
                 float distributionPercentage = 1.0f / (Positions.Length - 1);
-                Vector3 startPos = start.position;
+                Vector3 startPos = start != null ? start.position : rootBone;
                 for (int i = 0; i < Positions.Length; i++)
                 {
                     Positions[i] = Vector2.Lerp(startPos, targetPosition, distributionPercentage * i);

@@ -30,7 +30,7 @@ namespace Tests
             var mover = new GameObject("mover");
             mover.transform.localPosition = new Vector3(1, 2, 3);
             var moved = new GameObject("moved");
-            moved.transform.localPosition = new Vector3(9, 9, 3);
+            moved.transform.localPosition = new Vector3(9, 9, 4);
             mover.AddComponent<AnimateMove>().animationMoveData = Data<AnimateMoveData>(d =>
             {
                 d.trans = moved.transform;
@@ -46,7 +46,7 @@ namespace Tests
             Host.EnterPlayMode();
             Host.Frames(4, 0.25f);
 
-            Near(new Vector3(2 * t + 1, -t + 2, 3), moved.transform.localPosition);
+            Near(new Vector3(2 * t + 9, -t + 9, 4), moved.transform.localPosition); // from the moved transform's own origin and z
             Near(new Vector3(1, 2, 3), mover.transform.localPosition);
         }
 
@@ -97,6 +97,12 @@ namespace Tests
         {
             var once = AddScale("once", true, true);
             var loop = AddScale("loop", false, false);
+            var random = AddScale("random", true, true);
+            random.data.randomizeStart = true;
+            random.data.speed = 0.1f;
+            Random.InitState(3);
+            float r = Random.value;
+            Random.InitState(3);
             Host.EnterPlayMode();
             Near(new Vector3(0, 0, 5), once.transform.localScale); // OnEnable draws time 0
 
@@ -104,6 +110,7 @@ namespace Tests
             Near(new Vector3(2.25f, 2.25f, 5), once.transform.localScale);
             Near(new Vector3(2.25f, 4.5f, 5), loop.transform.localScale);
             Assert.True(once.enabled);
+            Near(new Vector3(3 * r + 0.225f, 3 * r + 0.225f, 5), random.transform.localScale); // from a random phase, at its speed
 
             Host.Frames(2, 0.3f);
             Near(new Vector3(3, 3, 5), once.transform.localScale);
@@ -254,6 +261,9 @@ namespace Tests
         {
             var plain = AddBrownian("plain", false);
             var body = AddBrownian("body", true);
+            var turned = AddBrownian("turned", false); // rotation noise alone, on its rest rotation
+            turned.GetComponent<BrownianMotion>().move._enablePositionNoise = false;
+            turned.rotation = Quaternion.Euler(0, 0, 30);
             var rest = new Vector3(1, 2, 3);
             Random.InitState(1); // the noise clocks start at random points
             Host.EnterPlayMode();
@@ -279,6 +289,7 @@ namespace Tests
                 Assert.Equal(0f, Quaternion.Angle(body.rotation, Quaternion.Euler(0, 0, body.eulerAngles.z)), 2);
             }
             Assert.True(moved > 0.05f && tilt > 0.1f);
+            Assert.True(Quaternion.Angle(turned.rotation, Quaternion.Euler(0, 0, 30)) < 25f);
         }
 
         // A root parent, then bones A (at the origin), B and the end C that holds the IK2D.
@@ -308,6 +319,7 @@ namespace Tests
             Chain(bent, new Vector3(1.2f, 1.6f), new Vector3(0.3f, 1.5f), out var reach);
             Chain(new Vector3(1, 0), new Vector3(2, 0), new Vector3(0, 4), out var elastic);
             Chain(new Vector3(1, 0), new Vector3(2, 0), new Vector3(0, 4), out var rigid).isElastic = false;
+            Chain(new Vector3(1, 0), new Vector3(2, 0), new Vector3(0, 4), out var unstarted).start = null; // from the root bone
             Chain(bent, new Vector3(1.2f, 0), new Vector3(1.2f, 0), out var free);
             var poled = Chain(bent, new Vector3(1.2f, 0), new Vector3(1.2f, 0), out var bentDown);
             poled.Pole = new GameObject("pole").transform;
@@ -319,6 +331,7 @@ namespace Tests
             Assert.Equal(1f, (reach[1].position - reach[0].position).magnitude, 3);
             Assert.Equal(1f, (reach[2].position - reach[1].position).magnitude, 3);
             Near(new Vector3(0, 2), elastic[1].position);
+            Near(new Vector3(0, 2), unstarted[1].position);
             Near(new Vector3(0, 4), elastic[2].position);
             Near(new Vector3(0, 1), rigid[1].position);
             Near(new Vector3(0, 2), rigid[2].position);
