@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using Magic.Helpers;
 using UnityEngine;
+using UnityEngine.Rendering;
 
 namespace Magic.Visual
 {
@@ -148,7 +149,7 @@ namespace Magic.Visual
 
         public void BuildCombine()
         {
-            if (isDestroyed)
+            if (!isDestroyed)
                 CombineMesh();
         }
     }
@@ -208,6 +209,7 @@ namespace Magic.Visual
             var mesh = new Mesh
             {
                 name = "Combined Mesh",
+                indexFormat = vertexCount > 65535 ? IndexFormat.UInt32 : IndexFormat.UInt16,
                 vertices = vertices,
                      colors = colors,
                 uv = uvs,
@@ -238,10 +240,11 @@ namespace Magic.Visual
             offset += vertexcount;
         }
 
+        // A mesh without colours shows white, so its vertices get white.
         private static void Copy(int vertexcount, IReadOnlyList<Color> src, IList<Color> dst, ref int offset)
         {
-            for (var i = 0; i < src.Count; i++)
-                dst[i + offset] = src[i];
+            for (var i = 0; i < vertexcount; i++)
+                dst[i + offset] = src.Count == 0 ? Color.white : src[i];
             offset += vertexcount;
         }
     }

@@ -48,7 +48,7 @@ namespace Magic.Visual
             dependencies.Add(owner);
 
             // An existing label wins over textLabel, so a label set earlier is kept.
-            if (label == null)
+            if (string.IsNullOrEmpty(label))
                 label = textLabel;
 
             // Requires polyLine2DRef to be non-null; LinkPolyline2D reads its points.

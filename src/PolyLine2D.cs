@@ -41,12 +41,13 @@ namespace Magic.Visual
         public int MinimalPoints => minimalPoints;
 
         /// <summary>
-        /// Gives a 10 by 10 square centred on the origin. AddPoint also appends a value to each
-        /// linked data component.
+        /// Gives a 10 by 10 square centred on the origin. The linked data lists are cleared first,
+        /// and AddPoint appends a value to each.
         /// </summary>
         public void Reset()
         {
             points = new List<Vector2>();
+            ClearPoints();
             AddPoint(new Vector2(-5, -5));
             AddPoint(new Vector2(-5, 5));
             AddPoint(new Vector2(5, 5));
@@ -182,9 +183,9 @@ namespace Magic.Visual
                     //Special case for the start of a new polyline
                     if (i == 0)
                     {
-                        // Duplicates the first point as p0 so the curve starts at points[0]. Needs
-                        // at least 3 points, because points[2] is read.
-                        controlPoints = SubdividedEdge(points[0], points[0], points[1], points[2], smoothingLevel);
+                        // Duplicates the first point as p0 so the curve starts at points[0]. With
+                        // only 2 points the last one is repeated as p3.
+                        controlPoints = SubdividedEdge(points[0], points[0], points[1], points[points.Count > 2 ? 2 : 1], smoothingLevel);
                         {
                             var tempControlPoints = new Vector2[controlPoints.Length + 1];
                             // The segment samples start at t > 0, so the start point is added here
@@ -470,11 +471,12 @@ namespace Magic.Visual
         /// <summary>
         /// Keeps a point only when the directions into and out of it have a dot product below
         /// tolerance. A straight point has dot 1, so tolerance 1 keeps only bends. Linked data
-        /// lists are not updated.
+        /// lists drop the same entries.
         /// </summary>
         public void DecimatePoints(float tolerance, HashSet<int> excluded)
         {
             var shorterPoints = new List<Vector2>();
+            var removedIds = new List<int>();
 
             for (var i = 0; i < points.Count; i++)
             {
@@ -482,6 +484,8 @@ namespace Magic.Visual
                 {
                     if (Vector2.Dot((points[i] - points[i == 0 ? points.Count - 1 : i - 1]).normalized, (points[i == points.Count - 1 ? 0 : i + 1] - points[i]).normalized) < tolerance)
                         shorterPoints.Add(points[i]);
+                    else
+                        removedIds.Add(i);
                 }
                 else
                 {
@@ -489,16 +493,25 @@ namespace Magic.Visual
                 }
             }
 
+            LinkData();
+
+            if(pointsData != null)
+                foreach (var pointData in pointsData)
+                {
+                    pointData.RemovePoints(removedIds);
+                }
+
             points = shorterPoints;
         }
 
         /// <summary>
         /// Drops a point that lies within distanceMin of the original previous point, even if that
-        /// point was itself dropped. Linked data lists are not updated.
+        /// point was itself dropped. Linked data lists drop the same entries.
         /// </summary>
         public void DeleteTooClosePoints(float distanceMin, HashSet<int> excluded)
         {
             var shorterPoints = new List<Vector2>();
+            var removedIds = new List<int>();
 
             var distanceMin2 = distanceMin * distanceMin;
 
@@ -517,7 +530,19 @@ namespace Magic.Visual
                 {
                     shorterPoints.Add(points[i]);
                 }
+                else
+                {
+                    removedIds.Add(i);
+                }
             }
+
+            LinkData();
+
+            if(pointsData != null)
+                foreach (var pointData in pointsData)
+                {
+                    pointData.RemovePoints(removedIds);
+                }
 
             points = shorterPoints;
         }

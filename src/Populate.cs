@@ -80,9 +80,9 @@ namespace Magic.Visual
             {
                 polyLine2D = transform.GetComponent<PolyLine2D>();
 
-                if (polyLine2D == null)
+                if (polyLine2D == null && transform.parent != null)
                 {
-                    // transform.parent must exist when this object has no PolyLine2D of its own.
+                    // Without a PolyLine2D of its own, the parent's is used.
                     polyLine2D = transform.parent.GetComponent<PolyLine2D>();
                 }
             }

@@ -68,9 +68,9 @@ namespace Magic.Visual
 
         public void Awake()
         {
-            // Awake always replaces any serialized or inspector-set properties with the defaults,
-            // so values saved with the object do not survive loading.
-            ResetProperties();
+            // Only an object without serialized properties gets the defaults.
+            if (populateObjectProperties == null)
+                ResetProperties();
         }
 
         public void Apply()
@@ -80,9 +80,7 @@ namespace Magic.Visual
 
         public void OnDestroy()
         {
-            // BroadcastChange is invoked without a null check, so destroying an instance nobody
-            // subscribed to throws a NullReferenceException.
-            BroadcastChange(Events.Remove, this);
+            BroadcastChange?.Invoke(Events.Remove, this);
         }
     }
 }

@@ -68,11 +68,18 @@ namespace Tests
             line.Reset();
             line.InsertPoint(1, new Vector3(-5, 0, 0));
             line.InsertPoint(2, new Vector3(-5, 0.5f, 0));
+            sizes.pointsData = new List<float> { 0, 1, 2, 3, 4, 5 };
             line.DeleteTooClosePoints(1f, new HashSet<int>());
             Assert.Equal(5, line.points.Count);
             Assert.DoesNotContain(new Vector2(-5, 0.5f), line.points);
             line.DecimatePoints(0.5f, new HashSet<int>());
             Assert.Equal(new[] { new Vector2(-5, -5), new Vector2(-5, 5), new Vector2(5, 5), new Vector2(5, -5) }, line.points);
+            Assert.Equal(new List<float> { 0, 3, 4, 5 }, sizes.pointsData); // the data drops the same points
+
+            line.RemovePoints(new List<int> { 1, 2 }); // an open line of two points, smoothed
+            var two = line.GetPointsLocalSpace2D(4);
+            Assert.Equal(5, two.Length);
+            Near(new Vector2(0, -5), two[2]);
         }
 
         [Fact]
@@ -164,6 +171,14 @@ namespace Tests
             copies = Copies(populate);
             Assert.Equal(10, copies.Count(c => Mathf.Abs(c.position.x + 5) < 1e-4f));
             Assert.All(copies, c => Assert.True(Mathf.Abs(c.eulerAngles.z) < 1e-3f));
+
+            var loaded = new GameObject("Loaded");
+            loaded.SetActive(false);
+            var properties = loaded.AddComponent<PopulatedObject>().populateObjectProperties;
+            properties.probability = 0.5f; // as a scene sets it before Awake
+            loaded.SetActive(true);
+            Assert.Equal(0.5f, loaded.GetComponent<PopulatedObject>().populateObjectProperties.probability);
+            UnityEngine.Object.DestroyImmediate(loaded); // with no subscriber
             Assert.Empty(errors);
         }
 
@@ -204,11 +219,16 @@ namespace Tests
             Near(new Vector3(0.5f, -0.5f, 0), mesh.vertices[0]);
             Near(new Vector3(-1.5f, 1.5f, 0), mesh.vertices[4]);
             Assert.Equal(new[] { 4, 5, 6 }, mesh.triangles.Skip(6).Take(3));
+            Assert.Equal(Color.white, mesh.colors[7]); // as the originals without colours show
             Assert.False(a.activeSelf || b.activeSelf);
 
             group.SendMessage("TestCombineMesh");
             Assert.True(a.activeSelf && b.activeSelf);
             Assert.Null(group.transform.Find("Combined_Stone"));
+            var builder = group.GetComponent<CombineMeshBuilder>();
+            builder.BuildCombine();
+            builder.BuildCombine(); // already combined: kept
+            Assert.NotNull(group.transform.Find("Combined_Stone"));
             Assert.Empty(errors);
         }
 
@@ -232,6 +252,18 @@ namespace Tests
             Assert.Equal(new[] { "Combined_Stone", "Combined_Moss" }, group.transform.Cast<Transform>().Select(t => t.name));
             Assert.Equal(3, group.transform.Find("Combined_Stone").GetComponent<MeshFilter>().sharedMesh.triangles.Length);
             Assert.Equal(9, group.transform.Find("Combined_Moss").GetComponent<MeshFilter>().sharedMesh.triangles.Length);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void J40_CombineMeshBuilder_CombinesMoreThan65535Vertices()
+        {
+            var group = new GameObject("Group");
+            var stone = Mat("Stone");
+            for (var i = 0; i < 2; i++)
+                Child(group.transform, Vector3.zero, stone).GetComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new Vector3[40000], triangles = new[] { 0, 1, 39999 } };
+            group.AddComponent<CombineMeshBuilder>().FinalizeCombine();
+            Assert.Equal(new[] { 0, 1, 39999, 40000, 40001, 79999 }, group.transform.Find("Combined_Stone").GetComponent<MeshFilter>().sharedMesh.triangles);
             Assert.Empty(errors);
         }
     }

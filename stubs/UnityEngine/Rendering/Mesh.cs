@@ -1,4 +1,4 @@
-// Part of the plain Unity stand-in: stands in for UnityEngine.Mesh and MeshTopology.
+// Part of the plain Unity stand-in: stands in for UnityEngine.Mesh, MeshTopology and Rendering.IndexFormat.
 using System;
 using System.Collections.Generic;
 
@@ -25,6 +25,8 @@ namespace UnityEngine
         public Mesh() { }
 
         public Bounds bounds { get; set; }
+        // UInt16, the default, can address vertices 0 to 65535 only.
+        public Rendering.IndexFormat indexFormat { get; set; }
         public int vertexCount => _vertices.Length;
 
         public Vector3[] vertices
@@ -190,6 +192,11 @@ namespace UnityEngine
             }
             foreach (var i in indices)
             {
+                if (i > ushort.MaxValue && indexFormat == Rendering.IndexFormat.UInt16)
+                {
+                    Debug.LogError(what + ": index " + i + " is beyond the 16 bit index format.");
+                    return false;
+                }
                 if (i >= 0 && i < _vertices.Length) continue;
                 Debug.LogError(what + ": some indices are referencing out of bounds vertices.");
                 return false;
@@ -197,4 +204,9 @@ namespace UnityEngine
             return true;
         }
     }
+}
+
+namespace UnityEngine.Rendering
+{
+    public enum IndexFormat { UInt16 = 0, UInt32 = 1 }
 }
