@@ -192,7 +192,7 @@ namespace UnityEngine
 				((Transform)dst).CopyLocal(st);
 				return;
 			}
-			for (var t = src.GetType(); t != null && t != typeof(Object); t = t.BaseType)
+			for (var t = src.GetType(); t != null && t != typeof(Component); t = t.BaseType)
 			{
 				foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
