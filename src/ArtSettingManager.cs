@@ -633,7 +633,7 @@ namespace Magic.Visual {
         for (var i = firstArtSettingIndex == -1 ? 0 : firstArtSettingIndex; i < artsettings.Count; i++) {
           // Layer 1 (END) is a scratch slot for the incoming setting. BlendArtSetting then lerps
           // START toward it by that hit's intensity.
-          CopyArtSettingTo(artsettings[i], 1);
+          CopyArtSettingTo(artsettings[i], END);
           BlendArtSetting(blends[i]);
         }
       }
@@ -654,7 +654,7 @@ namespace Magic.Visual {
         }
 
         for (int index = 0, Count = directArtsettings.Count; index < Count; index++) {
-          CopyArtSettingTo(directArtsettings[index].artsetting, 1);
+          CopyArtSettingTo(directArtsettings[index].artsetting, END);
           // A forward overlay evaluates the curve at the elapsed fraction. A reverse one evaluates
           // it at 1 minus that fraction, so it runs from 1 back to 0.
           BlendArtSetting(directArtsettings[index].isPlayingForward
@@ -666,11 +666,11 @@ namespace Magic.Visual {
       }
 
 
-      ApplyArtSettingToComponent(0);
+      ApplyArtSettingToComponent(START);
     }
 
     private void SetupFirstArtsetting(ArtSetting currentFirstArtSetting) {
-      CopyArtSettingTo(currentFirstArtSetting, 0);
+      CopyArtSettingTo(currentFirstArtSetting, START);
       // Tells Unity these targets are meant to be overwritten without being cleared first.
       ShadowRampRt.MarkRestoreExpected();
       FogRampRt.MarkRestoreExpected();
