@@ -515,21 +515,21 @@ namespace Magic.Visual {
       // becomes 5, 3, 1. Hits without a transform count as float.MaxValue and so end up at the
       // front.
       while (hCounter > 0) {
-        var max = SortHitsPredicate(hits[hCounter]);
-        var plus = hCounter;
+        var minZ = SortHitsPredicate(hits[hCounter]);
+        var minIndex = hCounter;
         var dCounter = hCounter - 1;
         while (dCounter >= 0) {
-          var tmp1 = SortHitsPredicate(hits[dCounter]);
-          if (tmp1 < max) {
-            max = tmp1;
-            plus = dCounter;
+          var z = SortHitsPredicate(hits[dCounter]);
+          if (z < minZ) {
+            minZ = z;
+            minIndex = dCounter;
           }
 
           dCounter--;
         }
 
-        var tmp = hits[plus];
-        hits[plus] = hits[hCounter];
+        var tmp = hits[minIndex];
+        hits[minIndex] = hits[hCounter];
         hits[hCounter] = tmp;
         hCounter--;
       }
