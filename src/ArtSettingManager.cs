@@ -500,10 +500,9 @@ namespace Magic.Visual {
         artsettings = new List<ArtSetting>();
       else
         artsettings.Clear();
-      var hitCount = 0;
       // A zero direction makes this a point query at the world position under the screen centre.
       // Only colliders on layer 11 are found, and at most 10 hits fit in the buffer.
-      hitCount = Physics2D.RaycastNonAlloc(
+      var hitCount = Physics2D.RaycastNonAlloc(
         mainCameraComponent.ScreenToWorldPoint(new Vector2(Screen.width * 0.5f, Screen.height * 0.5f)), Vector2.zero,
         hits, float.MaxValue, layerArt);
 
@@ -538,16 +537,14 @@ namespace Magic.Visual {
       for (var i = 0; i < hitCount; i++) {
         if (hits[i].transform == null)
           continue;
-        var to = hits[i].transform;
-        var artSet = to.GetComponent<ArtSettingSphere>();
+        var artSet = hits[i].transform.GetComponent<ArtSettingSphere>();
         if (!artSet)
           continue;
         var artsetting = artSet.artsetting;
         if (artsetting == null)
           continue;
         artsettings.Add(artsetting);
-        var imposidBlend = MainCamera.transform.position;
-        blends.Add(artSet.GetIntensity(imposidBlend));
+        blends.Add(artSet.GetIntensity(MainCamera.transform.position));
       }
 
       var firstArtSettingIndex = -1;
