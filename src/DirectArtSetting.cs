@@ -19,8 +19,7 @@ namespace Magic.Visual
 			// With an empty list, the ArtSetting on this object becomes the sole entry.
 			if (directArtSetting.Length == 0)
 			{
-				var getComponent = GetComponent<ArtSetting>();
-				directArtSetting = new ArtSetting[] {getComponent};
+				directArtSetting = new ArtSetting[] {GetComponent<ArtSetting>()};
 			}
         }
 
