@@ -101,10 +101,9 @@ public class AnimateShadow : MonoBehaviour
             return;
         }
 
-        var realtimeSinceStartup = Time.realtimeSinceStartup;
         // This phase runs from 0 to 1 on real time, ignoring UseUnscaledTime. Its period is 10 /
         // shadowSpeed seconds, so a speed of 1 gives 10 seconds.
-        var t = realtimeSinceStartup * shadowSpeed * 0.1f % 1f;
+        var t = Time.realtimeSinceStartup * shadowSpeed * 0.1f % 1f;
         shadowMat.SetFloat(idDistorsionA, t * shadowDistorsion);
         // Layer B's distortion runs half a cycle ahead of A's.
         shadowMat.SetFloat(idDistorsionB, (t + 0.5f) % 1f * shadowDistorsion);
