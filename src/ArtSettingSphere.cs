@@ -77,8 +77,8 @@ namespace Magic.Visual
                 return;
             }
 
-            Transform parentTransform = GetComponent<Transform>();
-            scale = Mathf.Max(parentTransform.localScale.x, parentTransform.localScale.y);
+            Transform ownTransform = GetComponent<Transform>();
+            scale = Mathf.Max(ownTransform.localScale.x, ownTransform.localScale.y);
             scaleInv = (1 / scale);
             main = Mathf.Max(1f, main);
             blend = Mathf.Max(1f, blend);
