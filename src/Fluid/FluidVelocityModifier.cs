@@ -157,20 +157,20 @@ namespace Magic.Visual.Fluid
             var vertexColorArray = new Color[meshParam.vertices.Length];
             // Linear force points along the rotated end vector, so its length scales linear; the
             // default end of (0, 10, 0) gives 10 times linear.
-            Vector2 vector = trans.rotation * end * linear;
-            vector += dynamicForce;
-            var num = rotation + dynamicRotationForce;
+            Vector2 linearForce = trans.rotation * end * linear;
+            linearForce += dynamicForce;
+            var rotationForce = rotation + dynamicRotationForce;
 
             for (var index = 0; index < vertexColorArray.Length; ++index)
             {
                 var vertexPosition = (Vector2) meshParam.vertices[index];
                 // Swirl is the vertex rotated by a fixed 10 degrees, scaled, minus the original
                 // point.
-                Vector2 vector2 = num != 0.0 ? (Vector2) (torqueRot * (Vector3) vertexPosition) * num - vertexPosition : Vector2.zero;
-                vector2 += radial != 0.0 ? vertexPosition * radial : Vector2.zero;
-                vector2 += vector;
+                Vector2 vertexForce = rotationForce != 0f ? (Vector2) (torqueRot * vertexPosition) * rotationForce - vertexPosition : Vector2.zero;
+                vertexForce += radial != 0f ? vertexPosition * radial : Vector2.zero;
+                vertexForce += linearForce;
                 // Reads colors[index], so the mesh must already carry one colour per vertex.
-                vertexColorArray[index] = new Color(vector2.x, vector2.y, 0.0f, meshParam.colors[index].a);
+                vertexColorArray[index] = new Color(vertexForce.x, vertexForce.y, 0.0f, meshParam.colors[index].a);
             }
             var triangles = meshParam.triangles;
             var vertices = meshParam.vertices;
