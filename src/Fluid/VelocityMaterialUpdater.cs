@@ -65,7 +65,7 @@ namespace Magic.Visual.Fluid
             {
                 // Rotating by this transform turns the summed force from local space into world
                 // space.
-                addForce = (Vector2) (transform.rotation * addForce);
+                addForce = transform.rotation * addForce;
             }
 
             // Only x and y are written; z and w stay at their default of zero.
