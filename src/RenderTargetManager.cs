@@ -54,7 +54,7 @@ namespace Magic.Visual
             DestroyRenderTarget();
         }
 
-        private void OnBeginFrameRendering(ScriptableRenderContext arg1, Camera[] arg2)
+        private void OnBeginFrameRendering(ScriptableRenderContext context, Camera[] cameras)
         {
             // The target is rebuilt only when the main camera's pixel size changes; a zero size
             // (no main camera) leaves no texture at all.

@@ -67,7 +67,7 @@ namespace Magic.Visual
             DestroyImmediate(RGBAOffsetScaleXYMat);
         }
 
-        private void OnBeginFrameRendering(ScriptableRenderContext arg1, Camera[] arg2)
+        private void OnBeginFrameRendering(ScriptableRenderContext context, Camera[] cameras)
         {
             // Nothing is simulated while the main camera has zero size, because the buffers are
             // not created then.
