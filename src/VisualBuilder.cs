@@ -206,12 +206,12 @@ namespace Magic.Visual
 				{
 					for (int v = 0; v < meshBuilders[materialGroup].mesh.vertices.Length; v++)
 					{
-						int list2Index = v + p;
+						int fullIndex = v + p;
 
 						MeshbuilderMesh meshGroup = meshBuilders[materialGroup].mesh;
-						fullVertices[list2Index] = meshGroup.vertices[v];
-						fullUvs[list2Index] = meshGroup.uv[v];
-						fullColors[list2Index] = meshGroup.colors[v];
+						fullVertices[fullIndex] = meshGroup.vertices[v];
+						fullUvs[fullIndex] = meshGroup.uv[v];
+						fullColors[fullIndex] = meshGroup.colors[v];
 					}
 
 					for (int t = 0; t < meshBuilders[materialGroup].mesh.triangles.Length; t++)
