@@ -180,11 +180,11 @@ namespace Magic.Visual
 		private CustomMesh MergeSubMeshes(ICollection materialToSubMeshes)
 		{
 			int vertexCount = 0;
-			for (int materialGroup = 0; materialGroup < MeshBuilders.Length; materialGroup++)
+			for (int b = 0; b < MeshBuilders.Length; b++)
 			{
-				if (meshBuilders[materialGroup].mesh != null)
+				if (meshBuilders[b].mesh != null)
 				{
-					vertexCount += meshBuilders[materialGroup].mesh.vertices.Length;
+					vertexCount += meshBuilders[b].mesh.vertices.Length;
 				}
 			}
 
@@ -200,28 +200,28 @@ namespace Magic.Visual
 
 			int p = 0;
 
-			for (int materialGroup = 0; materialGroup < MeshBuilders.Length; materialGroup++)
+			for (int b = 0; b < MeshBuilders.Length; b++)
 			{
-				if (meshBuilders[materialGroup].mesh != null)
+				if (meshBuilders[b].mesh != null)
 				{
-					for (int v = 0; v < meshBuilders[materialGroup].mesh.vertices.Length; v++)
+					for (int v = 0; v < meshBuilders[b].mesh.vertices.Length; v++)
 					{
 						int fullIndex = v + p;
 
-						MeshbuilderMesh meshGroup = meshBuilders[materialGroup].mesh;
+						MeshbuilderMesh meshGroup = meshBuilders[b].mesh;
 						fullVertices[fullIndex] = meshGroup.vertices[v];
 						fullUvs[fullIndex] = meshGroup.uv[v];
 						fullColors[fullIndex] = meshGroup.colors[v];
 					}
 
-					for (int t = 0; t < meshBuilders[materialGroup].mesh.triangles.Length; t++)
+					for (int t = 0; t < meshBuilders[b].mesh.triangles.Length; t++)
 					{
 						// Triangle indices are offset by p, the count of vertices already merged,
 						// so they point into the combined arrays.
-						submesh[meshBuilders[materialGroup].mesh.trianglesId].Add(meshBuilders[materialGroup].mesh.triangles[t] + p);
+						submesh[meshBuilders[b].mesh.trianglesId].Add(meshBuilders[b].mesh.triangles[t] + p);
 					}
 
-					p += meshBuilders[materialGroup].mesh.vertices.Length;
+					p += meshBuilders[b].mesh.vertices.Length;
 				}
 			}
 
