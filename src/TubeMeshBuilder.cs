@@ -128,7 +128,7 @@ namespace Magic.Visual
 
 
             subdivision = Mathf.Clamp(subdivision, 2, 10);
-            int numPoints = (int)Polyline2D.points.Count;
+            int numPoints = Polyline2D.points.Count;
             radius = Mathf.Max(0, radius);
             
             // simple leaves out the first and last points, which only set the end directions: 5
