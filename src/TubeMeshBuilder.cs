@@ -167,8 +167,8 @@ namespace Magic.Visual
                 float angle = MagicGeometry.SignedAngleBetween(lastVertice, nextVertice, Vector3.forward);
                 if (angle < 0) angle = 360 - Mathf.Abs(angle);
                 angle *= 0.5f;
-                var rMatrix = MagicGeometry.RotateWithQuat(lastVertice, angle);
-                var nextNormal = rMatrix.normalized;
+                var normal = MagicGeometry.RotateWithQuat(lastVertice, angle);
+                var nextNormal = normal.normalized;
                 angleNormals[lineVerticesCount++] = nextNormal;
 
 
