@@ -540,13 +540,12 @@ namespace Magic.Visual {
                 return null;
             }
 
-            var meshbuilderMesh = new MeshBuilder.MeshbuilderMesh {
+            return new MeshBuilder.MeshbuilderMesh {
                 vertices = vertices,
                 uv = uVs,
                 triangles = triangles.ToArray(),
                 colors = vertexColors
             };
-            return meshbuilderMesh;
         }
 
         /// <summary>

@@ -160,13 +160,12 @@ namespace Magic.Visual {
                 uvs[i] = new Vector2(vertices[i].x * uvScale * uvRatio + uvOffsetX, vertices[i].y * uvScale + uvOffsetY);
             }
 
-            var meshbuilderMesh = new MeshBuilder.MeshbuilderMesh {
+            return new MeshBuilder.MeshbuilderMesh {
                 vertices = vertices,
                 triangles = triangles.ToArray(),
                 colors = colors,
                 uv = uvs
             };
-            return meshbuilderMesh;
         }
 
         private float GetSize(int interpolatedID) {
