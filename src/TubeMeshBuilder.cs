@@ -128,7 +128,7 @@ namespace Magic.Visual
 
 
             subdivision = Mathf.Clamp(subdivision, 2, 10);
-            int numPoints = (int)Polyline2D.points.Count;
+            int numPoints = Polyline2D.points.Count;
             radius = Mathf.Max(0, radius);
             
             // simple leaves out the first and last points, which only set the end directions: 5
@@ -167,8 +167,8 @@ namespace Magic.Visual
                 float angle = MagicGeometry.SignedAngleBetween(lastVertice, nextVertice, Vector3.forward);
                 if (angle < 0) angle = 360 - Mathf.Abs(angle);
                 angle *= 0.5f;
-                var rMatrix = MagicGeometry.RotateWithQuat(lastVertice, angle);
-                var nextNormal = rMatrix.normalized;
+                var normal = MagicGeometry.RotateWithQuat(lastVertice, angle);
+                var nextNormal = normal.normalized;
                 angleNormals[lineVerticesCount++] = nextNormal;
 
 
