@@ -121,21 +121,21 @@ namespace Magic.Visual
             if (!polyLine2D || polyLine2D.points == null)
                 return false;
 
-            var b = false;
+            var changed = false;
 
             while (polyLine2D.points.Count > points.Count)
             {
                 AddPoint();
-                b = true;
+                changed = true;
             }
 
             while (polyLine2D.points.Count < points.Count)
             {
                 RemovePoint();
-                b = true;
+                changed = true;
             }
 
-            return b;
+            return changed;
         }
 
         private void SynchronizePositions()
