@@ -54,15 +54,15 @@ namespace Magic.Visual
                     DestroyImmediate(GetComponent<MeshFilter>());
                 }
                 //Destroy all combined part
-                foreach (var tr in gameObject.GetComponentsInChildren<MeshRenderer>())
+                foreach (var meshRenderer in gameObject.GetComponentsInChildren<MeshRenderer>())
                 {
-                    if (tr.name.Length > 9)
+                    if (meshRenderer.name.Length > 9)
                     {
-                        if (tr.name.Substring(0, 9) == "Combined_")
+                        if (meshRenderer.name.Substring(0, 9) == "Combined_")
                         {
-                            DestroyImmediate(tr.GetComponent<MeshFilter>().sharedMesh);
+                            DestroyImmediate(meshRenderer.GetComponent<MeshFilter>().sharedMesh);
 
-                            DestroyImmediate(tr.gameObject);
+                            DestroyImmediate(meshRenderer.gameObject);
                         }
                     }
                 }
