@@ -29,15 +29,13 @@ namespace Magic.Visual {
                 }
             }
 
-            MeshbuilderMesh meshbuilderMesh = new MeshbuilderMesh {
+            return new MeshbuilderMesh {
                 vertices = source.vertices,
                 triangles = source.triangles,
                 uv = source.uv,
                 colors = myColors ?? source.colors,
                 normals = source.normals
             };
-
-            return meshbuilderMesh;
         }
     }
 }
