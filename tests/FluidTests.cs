@@ -107,6 +107,12 @@ namespace Tests
             fluid.enabled = true;
             Host.Frame(0.02f);
             Assert.Null(Field<RenderTexture[]>(fluid, "rendering_FrontBlend_Rt"));
+
+            // Switching the whole object off destroys the screen quads' meshes too.
+            var quadMeshes = go.GetComponentsInChildren<MeshFilter>().Select(f => f.sharedMesh).ToList();
+            Assert.NotEmpty(quadMeshes);
+            go.SetActive(false);
+            Assert.All(quadMeshes, m => Assert.True(m == null));
             Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         }
 

@@ -334,7 +334,7 @@ public class Fluid2D:MonoBehaviour {
         _destroyMaterials();
 
         // destroy the quads' meshes: the screen's and those of its add and front layers
-        foreach ( var meshFilter in simulationScreen.GetComponentsInChildren<MeshFilter>() ) {
+        foreach ( var meshFilter in simulationScreen.GetComponentsInChildren<MeshFilter>( true ) ) {
             DestroyImmediate( meshFilter.sharedMesh );
         }
         DestroyImmediate( screenTrans.gameObject );
